@@ -1,0 +1,94 @@
+using System;
+using System.Windows.Media.Imaging;
+using System.Windows;
+
+using ContentsManagementApp.Common;
+
+namespace ContentsManagementApp.Model
+{
+    /// <summary>
+    /// 編集画面でマスクした部分を描くWritablebmpの拡張メソッド
+    /// </summary>
+    public static class WriteableMaskImage
+    {
+        static int[] BackgroundArray = null; // 塗りつぶし色の配列 各画素4バイトずつ(blue,green,red,alpha)を1920個
+        static EffectMode BackgroundMode;    // 塗りつぶし用の色指定
+
+        /// <summary>
+        /// 指定された部分をクリアする
+        /// </summary>
+        /// <param name="image">クリアするWritableBitmap</param>
+        /// <param name="mode">エフェクトの種類(塗りつぶし色の決定に使用)</param>
+        /// <param name="xOrg">クリア開始positionX</param>
+        /// <param name="yOrg">クリア開始positionY</param>
+        /// <param name="width">クリア範囲width</param>
+        /// <param name="height">クリア範囲height</param>
+        public static void Clear(this WriteableBitmap image, EffectMode mode, int xOrg, int yOrg, int width, int height)
+        {
+            // 普通に作るといっぱい作ってしまうのでstaticで定義しない限り１回のみ初期化
+            if (BackgroundArray == null)
+            {
+                BackgroundArray = new int[1920];
+            }
+
+            if (BackgroundMode != mode)
+            {
+                BackgroundMode = mode;
+                int color;
+                if (mode == EffectMode.vignette || mode == EffectMode.reverseHighlight)
+                {
+                    color = unchecked((int)0xFF000000);			// 黒(不透明)
+                }
+                else
+                {
+                    color = unchecked((int)0x00000000);			// ハイライトまたは領域表示、透明
+                }
+                if (mode == EffectMode.reverseHighlight)
+                {
+                    color += 0x00FFFFFF;							// 背景白
+                }
+
+                for (int i = 0; i < BackgroundArray.Length; i++)
+                {
+                    BackgroundArray[i] = color;
+                }
+            }
+
+            if (yOrg < 0)
+            {
+                height += yOrg;
+                yOrg = 0;
+            }
+            if (xOrg < 0)
+            {
+                width += xOrg;
+                xOrg = 0;
+            }
+
+            int iw = image.PixelWidth;
+            int ih = image.PixelHeight;
+            if (width <= 0 || height <= 0 || xOrg >= iw || yOrg >= ih)
+            {
+                return;
+            }
+            if (xOrg + width > iw)
+            {
+                width = iw - xOrg;
+            }
+            if (yOrg + height > ih)
+            {
+                height = ih - yOrg;
+            }
+            int stride = image.BackBufferStride;
+            // BackBuffer はメモリの先頭アドレスを指している
+            IntPtr backBuffer = image.BackBuffer + yOrg * stride + xOrg * 4;
+            for (int y = 0; y < height; y++)
+            {
+                System.Runtime.InteropServices.Marshal.Copy(BackgroundArray, 0, backBuffer, width);
+                // 次の行へ移動する
+                backBuffer += stride;
+            }
+            image.AddDirtyRect(new Int32Rect(xOrg, yOrg, width, height));
+        }
+    }
+}

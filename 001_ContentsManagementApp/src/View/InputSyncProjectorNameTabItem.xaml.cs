@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+
+namespace ContentsManagementApp.View
+{
+    /// <summary>
+    /// InputSyncProjectorNameTabItem.xaml の相互作用ロジック
+    /// </summary>
+    public partial class InputSyncProjectorNameTabItem : UserControl
+    {
+        /// <summary>
+        /// The XAML holds only an empty Grid, and this code adds no behaviour.
+        /// </summary>
+        public InputSyncProjectorNameTabItem()
+        {
+            InitializeComponent();
+        }
+    }
+}
