@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using Microsoft.WindowsAPICodePack.Dialogs;
+using ContentsManagementApp.View;
 using ContentsManagementApp.ViewModel;
 
 namespace ContentsManagementApp

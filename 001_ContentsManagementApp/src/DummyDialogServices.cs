@@ -1,4 +1,5 @@
 using System.Windows;
+using ContentsManagementApp.View;
 using ContentsManagementApp.ViewModel;
 
 namespace ContentsManagementApp

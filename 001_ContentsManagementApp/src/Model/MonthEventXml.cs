@@ -1,4 +1,3 @@
-using ContentsManagementApp.Utility;
 using System;
 using System.Collections.Generic;
 using System.IO;

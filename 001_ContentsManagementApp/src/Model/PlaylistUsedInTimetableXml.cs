@@ -1,4 +1,3 @@
-using ContentsManagementApp.Utility;
 using System.Collections.Generic;
 using System.Xml.Linq;
 

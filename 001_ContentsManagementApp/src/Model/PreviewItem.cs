@@ -1,4 +1,3 @@
-using ContentsManagementApp.Utility;
 using ContentsManagementApp.ViewModel;
 using System.Windows.Media.Imaging;
 

@@ -1,4 +1,3 @@
-using ContentsManagementApp.Util;
 using System;
 using System.IO;
 using System.Windows;

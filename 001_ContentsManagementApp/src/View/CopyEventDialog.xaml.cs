@@ -4,7 +4,6 @@ using System.Windows.Input;
 using System.Windows.Controls;
 
 // for debug
-using ContentsManager.Common;
 
 namespace ContentsManagementApp.View
 {

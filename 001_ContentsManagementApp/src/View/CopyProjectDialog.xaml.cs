@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Media;
 
 // for debug
-using ContentsManager.Common;
 
 namespace ContentsManagementApp.View
 {

@@ -1,5 +1,4 @@
 using ContentsManagementApp.Model;
-using ContentsManagementApp.WS;
 using Prism.Commands;
 
 namespace ContentsManagementApp.View

@@ -1,5 +1,4 @@
 using ContentsManagementApp.Model;
-using ContentsManagementApp.WS;
 using System;
 
 namespace ContentsManagementApp.View

@@ -1,6 +1,5 @@
 using ContentsManagementApp.Model;
 using ContentsManagementApp.ViewModel;
-using ContentsManagementApp.WS;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
 
-using ContentsManagementApp.Models.Parts;
-using ContentsManagementApp.ViewModels.Parts;
 
 namespace ContentsManagementApp.View
 {

@@ -1,5 +1,4 @@
 using ContentsManagementApp.ViewModel;
-using ContentsManagementApp.WS;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -3,7 +3,6 @@ using ContentsManagementApp.View;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Prism.Commands;
 using Prism.Mvvm;
-using Prism.Regions;
 using System;
 using System.Collections.ObjectModel;
 using System.IO;

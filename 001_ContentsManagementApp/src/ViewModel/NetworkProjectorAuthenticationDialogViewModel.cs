@@ -1,4 +1,3 @@
-using ContentsManagementApp.Properties;
 using ContentsManagementApp.View;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Prism.Commands;

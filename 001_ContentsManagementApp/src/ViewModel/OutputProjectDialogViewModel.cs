@@ -1,7 +1,6 @@
 using ContentsManagementApp.Model;
 using ContentsManagementApp.View;
 using Prism.Commands;
-using Prism.Events;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,5 +1,4 @@
 using ContentsManagementApp.Model;
-using ContentsManagementApp.Properties;
 using ContentsManagementApp.View;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Prism.Commands;
