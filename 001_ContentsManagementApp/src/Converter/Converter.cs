@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Data;
 using System.IO;
 using System.Windows;
-using ContentsManagementApp.Model.ProjectDataManager;
+using static ContentsManagementApp.Model.ProjectDataManager;
 using ContentsManagementApp.ViewModel;
 using ContentsManagementApp.Common;
 using System.Windows.Media.Effects;

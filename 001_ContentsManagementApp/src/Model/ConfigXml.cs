@@ -88,6 +88,11 @@ namespace ContentsManagementApp.Model
         {
         }
 
+        protected override BaseXml CreateInstance(string folder)
+        {
+            return new ConfigXml(System.IO.Path.Combine(folder, System.IO.Path.GetFileName(GetFullPathName())));
+        }
+
         /// <summary>AppConfigDataのXML入出力</summary>
         public void Export(AppConfigData _data)
         {

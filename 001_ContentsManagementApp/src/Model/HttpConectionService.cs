@@ -136,12 +136,7 @@ namespace ContentsManagementApp.Model
 
             byte[] data = File.ReadAllBytes(_path);
             //ファイルの内容をリクエストボディとして設定する
-            Parameter parameter = new Parameter()
-            {
-                Name = Path.GetFileName(_path),
-                Value = data,
-                Type = ParameterType.RequestBody
-            };
+            Parameter parameter = new Parameter(Path.GetFileName(_path), data, ParameterType.RequestBody);
             request.Parameters.Add(parameter);
 
             return await httpClient.ExecuteTaskAsync(request, _cancelToken.Token);

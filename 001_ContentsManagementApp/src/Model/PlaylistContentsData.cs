@@ -175,9 +175,9 @@ namespace ContentsManagementApp.Model
         /// <returns>メディアの相対パスが戻ります。</returns>
         public static string CreateContentRelativePath(MediaInfo.Category category, string fileName)
         {
-            // Every category other than Photo goes to the MOVIE folder.
-            string categoryName = (category == MediaInfo.Category.Photo) ? FOLDER_NAME_PICTURE : FOLDER_NAME_MOVIE;
-            // Uses forward slashes. For example, Photo and "a.jpg" give "MEDIA/PICTURE/a.jpg".
+            // Every category other than Picture goes to the MOVIE folder.
+            string categoryName = (category == MediaInfo.Category.Picture) ? FOLDER_NAME_PICTURE : FOLDER_NAME_MOVIE;
+            // Uses forward slashes. For example, Picture and "a.jpg" give "MEDIA/PICTURE/a.jpg".
             return $"{FOLDER_NAME_MEDIA}/{categoryName}/{fileName}";
         }
 
@@ -189,7 +189,7 @@ namespace ContentsManagementApp.Model
         /// <returns>サムネイルの相対パスが戻ります。</returns>
         public static string CreateThubmailRelativePath(MediaInfo.Category category, int mediaId)
         {
-            string categoryName = (category == MediaInfo.Category.Photo) ? FOLDER_NAME_PICTURE : FOLDER_NAME_MOVIE;
+            string categoryName = (category == MediaInfo.Category.Picture) ? FOLDER_NAME_PICTURE : FOLDER_NAME_MOVIE;
             // Thumbnails are named by media ID. For example, a movie with ID 12 gives
             // "MEDIA/MOVIE/THUMBNAIL/12.jpg".
             return $"{FOLDER_NAME_MEDIA}/{categoryName}/{FOLDER_NAME_THUMBNAIL}/{mediaId}.jpg";

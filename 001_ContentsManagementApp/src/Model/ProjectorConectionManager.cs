@@ -720,7 +720,7 @@ namespace ContentsManagementApp.Model {
     /// <returns>合計ファイルサイズ（Bytes）</returns>
     private long GetDirectorySize(DirectoryInfo checkDirectoryInfo) {
       long size = 0;
-      foreach (FileInfo fi in checkDirectoryInfo.GetFiles()) {
+      foreach (System.IO.FileInfo fi in checkDirectoryInfo.GetFiles()) {
         size += fi.Length;
       }
       foreach (DirectoryInfo di in checkDirectoryInfo.GetDirectories()) {
@@ -1059,7 +1059,7 @@ namespace ContentsManagementApp.Model {
     /// <param name="uploadFilePath">アップロードしたファイルのパス</param>
     private void UpdateProgressValue(string uploadFilePath) {
       //転送したファイルのファイルサイズを取得する
-      FileInfo fi = new FileInfo(uploadFilePath);
+      System.IO.FileInfo fi = new System.IO.FileInfo(uploadFilePath);
       // Each call adds the full on-disk length of the given file, so every file must be reported
       // exactly once, even files that are skipped, or the bar will not reach its end.
       UploadedSize += fi.Length;
@@ -1143,11 +1143,11 @@ namespace ContentsManagementApp.Model {
 
       // An unreachable network only warns; other failures show an error. SearchState stays running
       // in both cases.
-      if (result == (int)CEconSearchMgr._e_EconSearchRet.EECONSEARCHRET_NETWORK_UNREACHABLE) {
+      if (result == (int)CEconSearchMgr._e_EconSearchRet._e_EconSearchRetErrorNotNicFound) {
         App.ShowWarningBox("SEARCH_NETWORK_PROJECTOR_DIALOG_SEARCH_ERROR_MESSAGE",
                           "SEARCH_PROJECTOR_ERROR_DIALOG_CAPTION", "");
       } else if (result != (int)CEconSearchMgr._e_EconSearchRet
-                                  .EECONSEARCHRET_SUCCESS) {
+                                  ._e_EconSearchRetSuccess) {
         App.ShowErrorBox("SEARCH_NETWORK_PROJECTOR_ERROR_MESSAGE",
                         "SEARCH_PROJECTOR_ERROR_DIALOG_CAPTION", "");
       }
@@ -1157,13 +1157,13 @@ namespace ContentsManagementApp.Model {
       SearchState = SearchProjectorState.running;
       int result = econSearchService.StartManualSearchPj(_ipAddress);
 
-      if (result == (int)CEconSearchMgr._e_EconSearchRet.EECONSEARCHRET_NETWORK_UNREACHABLE) {
+      if (result == (int)CEconSearchMgr._e_EconSearchRet._e_EconSearchRetErrorNotNicFound) {
         App.ShowWarningBox(
             "SEARCH_NETWORK_PROJECTOR_DIALOG_SEARCH_ERROR_MESSAGE",
             "SEARCH_PROJECTOR_ERROR_DIALOG_CAPTION", "");
         return;
       } else if (result !=
-                 (int)CEconSearchMgr._e_EconSearchRet.EECONSEARCHRET_SUCCESS) {
+                 (int)CEconSearchMgr._e_EconSearchRet._e_EconSearchRetSuccess) {
         App.ShowErrorBox("SEARCH_NETWORK_PROJECTOR_ERROR_MESSAGE",
                         "SEARCH_PROJECTOR_ERROR_DIALOG_CAPTION", "");
         return;

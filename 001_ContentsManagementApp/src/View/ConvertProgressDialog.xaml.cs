@@ -3,8 +3,6 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
-using static ContentsManagementApp.SystemProperty.Command;
-using static ContentsManagementApp.GlobalStrings;
 
 namespace ContentsManagementApp.View
 {

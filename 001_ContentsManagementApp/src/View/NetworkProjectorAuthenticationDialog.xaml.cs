@@ -2,7 +2,6 @@ using ContentsManagementApp.ViewModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
-using static ContentsManagementApp.GlobalStrings;
 
 namespace ContentsManagementApp.View
 {
