@@ -460,7 +460,7 @@ namespace ContentsManagementApp.Model
         private static bool CheckVideoCodec(MJpegConverterCL.AVStreamInfo _avStreamInfo)
         {
             //ビデオコーデックチェック
-            if (_avStreamInfo.VideoFormat != MJpegConverterCL.eVideoFormat.eVF_Jpeg)
+            if (_avStreamInfo.VideoFormat != MJpegConverterCL.eVideoFormat.eVideoFormat_MJPG)
             {
                 return false;
             }
@@ -473,7 +473,7 @@ namespace ContentsManagementApp.Model
         private static bool CheckAudioCodec(MJpegConverterCL.AVStreamInfo _avStreamInfo)
         {
             //音声コーデックチェック
-            if (_avStreamInfo.AudioFormat != MJpegConverterCL.eAudioFormat.eAF_PCM)
+            if (_avStreamInfo.AudioFormat != MJpegConverterCL.eAudioFormat.eAudioFormat_PCM)
             {
                 return false;
             }
@@ -504,7 +504,7 @@ namespace ContentsManagementApp.Model
         private static bool CheckJpegType(MJpegConverterCL.AVStreamInfo _avStreamInfo)
         {
             //JPEGタイプチェック
-            if (_avStreamInfo.VideoFormat == MJpegConverterCL.eVideoFormat.eVF_Jpeg && _avStreamInfo.JpegType != MJpegConverterCL.eJpegType.eJPEG_Baseline)
+            if (_avStreamInfo.VideoFormat == MJpegConverterCL.eVideoFormat.eVideoFormat_MJPG && _avStreamInfo.JpegType != MJpegConverterCL.eJpegType.eJpegType_Baseline)
             {
                 return false;
             }
@@ -517,7 +517,7 @@ namespace ContentsManagementApp.Model
         private static bool CheckSubSampling(MJpegConverterCL.AVStreamInfo _avStreamInfo)
         {
             //サブサンプリングチェック
-            if (_avStreamInfo.VideoFormat == MJpegConverterCL.eVideoFormat.eVF_Jpeg && _avStreamInfo.JpegSubSampling == MJpegConverterCL.eJpegSubSampling.eJSS_SubSampling_S411_Not_Supported)
+            if (_avStreamInfo.VideoFormat == MJpegConverterCL.eVideoFormat.eVideoFormat_MJPG && _avStreamInfo.JpegSubSampling == MJpegConverterCL.eJpegSubSampling.eJpegSubSampling_411)
             {
                 return false;
             }

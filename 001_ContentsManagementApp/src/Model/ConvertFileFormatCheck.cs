@@ -269,7 +269,7 @@ namespace ContentsManagementApp.Model
         private bool CheckCodecProfile(MJpegConverterCL.AVStreamInfo _avStreamInfo)
         {
             //ｺｰﾃﾞｯｸﾌﾟﾛﾌｧｲﾙﾁｪｯｸ
-            if (_avStreamInfo.VideoFormat == MJpegConverterCL.eVideoFormat.eVF_H264 && _avStreamInfo.VideoProfile >= 110)
+            if (_avStreamInfo.VideoFormat == MJpegConverterCL.eVideoFormat.eVideoFormat_H264 && _avStreamInfo.VideoProfile >= 110)
             {
                 return false;
             }

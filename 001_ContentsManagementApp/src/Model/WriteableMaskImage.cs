@@ -90,5 +90,75 @@ namespace ContentsManagementApp.Model
             }
             image.AddDirtyRect(new Int32Rect(xOrg, yOrg, width, height));
         }
+
+        /// <summary>
+        /// グレー画像をマスクとして指定された部分に描く
+        /// </summary>
+        /// <param name="image">描画先のWritableBitmap(Pbgra32)</param>
+        /// <param name="mode">エフェクトの種類(色とアルファの決定に使用)</param>
+        /// <param name="xOrg">描画開始positionX</param>
+        /// <param name="yOrg">描画開始positionY</param>
+        /// <param name="gray">グレー画像(1画素1バイト)</param>
+        /// <param name="grayStride">グレー画像のストライド</param>
+        /// <param name="width">描画範囲width</param>
+        /// <param name="height">描画範囲height</param>
+        public static void CopyImage(this WriteableBitmap image, EffectMode mode, int xOrg, int yOrg, byte[] gray, int grayStride, int width, int height)
+        {
+            // FilterImageCreator.CreateMaskBitmap と同じく、ハイライトは白、それ以外は黒。
+            // 反転モードはグレー値を反転し、黒はアルファ 255 - 値、白はアルファ 値(乗算済みなので色も 値)
+            bool light = mode == EffectMode.highlight || mode == EffectMode.reverseHighlight;
+            bool reverse = mode == EffectMode.reverseVignette || mode == EffectMode.reverseHighlight;
+            int[] colorTbl = new int[256];
+            for (int v = 0; v < 256; v++)
+            {
+                int a = (light != reverse) ? v : 255 - v;
+                int c = light ? a : 0;
+                colorTbl[v] = (a << 24) | (c << 16) | (c << 8) | c;
+            }
+
+            int srcOfs = 0;
+            if (yOrg < 0)
+            {
+                height += yOrg;
+                srcOfs -= yOrg * grayStride;
+                yOrg = 0;
+            }
+            if (xOrg < 0)
+            {
+                width += xOrg;
+                srcOfs -= xOrg;
+                xOrg = 0;
+            }
+
+            int iw = image.PixelWidth;
+            int ih = image.PixelHeight;
+            if (width <= 0 || height <= 0 || xOrg >= iw || yOrg >= ih)
+            {
+                return;
+            }
+            if (xOrg + width > iw)
+            {
+                width = iw - xOrg;
+            }
+            if (yOrg + height > ih)
+            {
+                height = ih - yOrg;
+            }
+            int stride = image.BackBufferStride;
+            int[] line = new int[width];
+            IntPtr backBuffer = image.BackBuffer + yOrg * stride + xOrg * 4;
+            for (int y = 0; y < height; y++)
+            {
+                for (int x = 0; x < width; x++)
+                {
+                    line[x] = colorTbl[gray[srcOfs + x]];
+                }
+                System.Runtime.InteropServices.Marshal.Copy(line, 0, backBuffer, width);
+                // 次の行へ移動する
+                srcOfs += grayStride;
+                backBuffer += stride;
+            }
+            image.AddDirtyRect(new Int32Rect(xOrg, yOrg, width, height));
+        }
     }
 }
