@@ -148,21 +148,21 @@ namespace ContentsManagementApp.ViewModel
             string errorCaption = "COPY_PROJECT_ERROR_MESSAGE_CAPTION";
             string errorMessage = "";
 
-            if(!CreateProjectManager.SaveFolderPathCheck(this.SaveFolderPath, ref errorMessage))
+            if(!CreateProjectManager.SaveFolderPathCheck(this.SaveFolderPath, out errorMessage))
             {
                 App.ShowWarningBox(errorMessage, errorCaption, "");
                 this.SavedFolderPath_IsFocused = true;
                 return;
             }
 
-            if (!CreateProjectManager.ProjectNameCheck(this.ProjectName, ref errorMessage))
+            if (!CreateProjectManager.ProjectNameCheck(this.ProjectName, out errorMessage))
             {
                 App.ShowWarningBox(errorMessage, errorCaption, "");
                 this.ProjectName_IsFocused = true;
                 return;
             }
 
-            if (!CreateProjectManager.ProjectPathCheck(this.SaveFolderPath, this.ProjectName, ref errorMessage))
+            if (!CreateProjectManager.ProjectPathCheck(this.SaveFolderPath, this.ProjectName, out errorMessage))
             {
                 App.ShowWarningBox(errorMessage, errorCaption, "");
                 this.ProjectName_IsFocused = true;

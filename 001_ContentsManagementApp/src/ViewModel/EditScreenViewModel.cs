@@ -138,7 +138,7 @@ namespace ContentsManagementApp.ViewModel
         {
             string errMsg = "";
 
-            if (!CreateProjectManager.ProjectNameCheck(ProjectData.ProjectName, ref errMsg))
+            if (!CreateProjectManager.ProjectNameCheck(ProjectData.ProjectName, out errMsg))
             {
                 App.ShowWarningBox(errMsg, "EDIT_SAVE_ERROR_MESSAGE_CAPTION");
 
@@ -240,7 +240,7 @@ namespace ContentsManagementApp.ViewModel
         {
             string errMsg = "";
 
-            if (!CreateProjectManager.ProjectNameCheck(ProjectData.ProjectName, ref errMsg))
+            if (!CreateProjectManager.ProjectNameCheck(ProjectData.ProjectName, out errMsg))
             {
                 App.ShowWarningBox(errMsg, "EDIT_SAVE_ERROR_MESSAGE_CAPTION");
 
@@ -364,7 +364,7 @@ namespace ContentsManagementApp.ViewModel
         private async void SaveProjectButtonClicked()
         {
             string errMsg = "";
-            if (!CreateProjectManager.ProjectNameCheck(ProjectData.ProjectName, ref errMsg))
+            if (!CreateProjectManager.ProjectNameCheck(ProjectData.ProjectName, out errMsg))
             {
                 App.ShowWarningBox(errMsg, "EDIT_SAVE_ERROR_MESSAGE_CAPTION");
 
