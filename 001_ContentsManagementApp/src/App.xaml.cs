@@ -39,6 +39,11 @@ namespace ContentsManagementApp
             splash.splashScreen_CopyrightLabel.Content = LoadString("APP_COPYRIGHT");
             splash.Show();
 
+            // 各画面が使う表を作る
+            ProjectorResolution.CreateTable();
+            FilterUserShapeData.CreateFileTable();
+            AcceptableMovieInfo.CreateTable();
+
             var mainWindow = new MainWindow();
             MainWindow = mainWindow;
             mainWindow.Show();
