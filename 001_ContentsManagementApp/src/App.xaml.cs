@@ -150,6 +150,14 @@ namespace ContentsManagementApp
             Interlocked.Decrement(ref dialogCount);
         }
 
+        /// <summary>
+        /// ドラッグ＆ドロップを開始する（ドロップかキャンセルで戻る）
+        /// </summary>
+        public static DragDropEffects DoDragDrop(DependencyObject source, object data, DragDropEffects effects)
+        {
+            return DragDrop.DoDragDrop(source, data, effects);
+        }
+
         [StructLayout(LayoutKind.Sequential)]
         private struct OSVERSIONINFOEX
         {

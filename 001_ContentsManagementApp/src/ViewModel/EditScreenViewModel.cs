@@ -155,7 +155,7 @@ namespace ContentsManagementApp.ViewModel
             ProjectFolderManager dstProject = null;
 
             var dlgOutputProjectVM = new OutputProjectDialogViewModel(ProjectData.ProjectName, ProjectData.ProjRootFolder, null,
-                                                                      dlgOutputProject.CreateDialog<OutputProjectToNetworkPJDialog>());
+                                                                      dlgOutputProject.CreateDialog<OutputProjectToNetworkPJDialog>(), null);
 
             if (dlgOutputProject.ShowDialog(dlgOutputProjectVM))
             {

@@ -1139,7 +1139,7 @@ namespace ContentsManagementApp.ViewModel
                     //変換対象外ファイル：対応フォーマットで、空き容量があるか
                     else
                     {
-                        if (ContentsFileFormatCheck.CheckFormat(_info.MediaType, _contentsPath) != ContentsFileFormatCheck.ErrorItemIndex.None)
+                        if (ContentsFileFormatCheck.CheckFormat(_info.MediaType, _contentsPath) != ContentsFileFormatCheck.ErrorItemIndex.noError)
                         {
                             _errorType = ErrorContentsInfo.ErrorType.ContentsFormatError;
                             return false;
@@ -1715,7 +1715,7 @@ namespace ContentsManagementApp.ViewModel
             else
             {
                 ContentsFileFormatCheck.ErrorItemIndex errorIndex = ContentsFileFormatCheck.CheckFormat(_errorContent.MediaType, _contentsPath);
-                if (errorIndex != ContentsFileFormatCheck.ErrorItemIndex.None)
+                if (errorIndex != ContentsFileFormatCheck.ErrorItemIndex.noError)
                 {
                     string errorDetail = ContentsFileFormatCheck.GetAVStreamInfoString(_errorContent.MediaType, _contentsPath, errorIndex);
                     _errorContentInfo.SetPictureAndMovieFormatErrorInfo(_errorContent.MediaType, errorDetail);

@@ -808,7 +808,7 @@ namespace ContentsManagementApp.ViewModel
             foreach (var x in contentsList)
             {
                 var fullPath = x._registered.GetPreviewContentPathName(projectData);
-                if(x.MediaType == BaseContents.MediaTypes.Picture)
+                if(x.MediaType == MediaInfo.Category.Picture)
                 {
                     _playlist.Add(new PictureItem(fullPath, null));
                 }
