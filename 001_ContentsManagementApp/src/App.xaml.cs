@@ -151,6 +151,21 @@ namespace ContentsManagementApp
         }
 
         /// <summary>
+        /// メインウィンドウをオーナーにしてモーダルダイアログを表示する
+        /// </summary>
+        public static bool? ShowDialog(Window dlg, object vm)
+        {
+            dlg.DataContext = vm;
+            dlg.Owner = Current.MainWindow;
+            IncDialogCount();
+            try {
+                return dlg.ShowDialog();
+            } finally {
+                DecDialogCount();
+            }
+        }
+
+        /// <summary>
         /// ドラッグ＆ドロップを開始する（ドロップかキャンセルで戻る）
         /// </summary>
         public static DragDropEffects DoDragDrop(DependencyObject source, object data, DragDropEffects effects)

@@ -421,11 +421,11 @@ namespace ContentsManagementApp.ViewModel
             // to the generic conversion error.
             switch ((MJpegConverterCL.eMJError)_errCode)
             {
-                case MJpegConverterCL.eMJError.ErrorMJBINEX_NOT_ENOUGH_CHUNPSIZE:
+                case MJpegConverterCL.eMJError.MJERR_CHUNK_SIZE_ERR:
                     //"ビデオファイルのサイズが大きすぎて変換に失敗しました。Low以下の画質で変換してください。"
                     msg = App.LoadString("CONVERT_PROGRESS_DIALOG_CONVERT_ERROR_MESSAGE_BODY_CHUNKSIZE_OVER");
                     break;
-                case MJpegConverterCL.eMJError.ERROR_MJBASE_NOT_ENOUGH_FREE_SPACE:
+                case MJpegConverterCL.eMJError.MJERR_DISK_SPECE_ERR:
                     //変換先に十分な空き容量がありません。保存容量不足
                     msg = App.LoadString("COMMON_ERROR_MESSAGE_FREE_SPACE");
                     break;
