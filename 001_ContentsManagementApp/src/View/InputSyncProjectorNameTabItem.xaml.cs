@@ -8,7 +8,7 @@ namespace ContentsManagementApp.View
     public partial class InputSyncProjectorNameTabItem : UserControl
     {
         /// <summary>
-        /// The XAML holds only an empty Grid, and this code adds no behaviour.
+        /// This code adds no behaviour.
         /// </summary>
         public InputSyncProjectorNameTabItem()
         {

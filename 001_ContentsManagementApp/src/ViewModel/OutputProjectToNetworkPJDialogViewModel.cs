@@ -171,12 +171,12 @@ namespace ContentsManagementApp.ViewModel
         public async Task UnloadOutputProjectToNetworkPJDialog()
         {
             // 検索中の場合
-            if (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.searching)
+            if (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.running)
             {
                 // 検索終了
                 StopPjSearch();
                 //　インターバルなどあるから固まらないよう待ってる
-                while (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.searching)
+                while (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.running)
                 {
                     // This polls without blocking the UI thread, so the search end event can still
                     // be delivered while it waits.
@@ -272,7 +272,7 @@ namespace ContentsManagementApp.ViewModel
                 SearchProjectorForIp(targetProjector.IpAddress);
 
                 // 検索終了を待つ
-                while (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.searching)
+                while (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.running)
                 {
                     await Task.Delay(100);
                 }
@@ -362,7 +362,7 @@ namespace ContentsManagementApp.ViewModel
             }
 
             // 検索が正常に終了しなかったらエラー通知
-            if (_searchRet != CEconSearchMgr._e_EconSearchRet.E_SEARCH_RET_SUCCESS)
+            if (_searchRet != CEconSearchMgr._e_EconSearchRet._e_EconSearchRetSuccess)
             {
                 App.ShowWarningBox("SEARCH_NETWORK_PROJECTOR_ERROR_MESSAGE", "COMMON_ERROR_CAPTION");
                 return;
@@ -496,12 +496,12 @@ namespace ContentsManagementApp.ViewModel
             }
 
             // 検索中の場合
-            if (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.searching)
+            if (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.running)
             {
                 // 検索終了
                 StopPjSearch();
                 //　インターバルなどあるから固まらないよう待ってる
-                while (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.searching)
+                while (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.running)
                 {
                     await Task.Delay(500);
                 }
@@ -591,12 +591,12 @@ namespace ContentsManagementApp.ViewModel
             {
 
                 // 検索中の場合
-                if (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.searching)
+                if (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.running)
                 {
                     // 検索終了
                     StopPjSearch();
                     //　インターバルなどあるから固まらないよう待ってる
-                    while (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.searching)
+                    while (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.running)
                     {
                         await Task.Delay(100);
                     }
@@ -638,7 +638,7 @@ namespace ContentsManagementApp.ViewModel
 
         public bool IsProjectorSearching()
         {
-            if (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.searching)
+            if (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.running)
             {
                 return true;
             }

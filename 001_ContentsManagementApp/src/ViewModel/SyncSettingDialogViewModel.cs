@@ -148,10 +148,10 @@ namespace ContentsManagementApp.ViewModel
         /// </summary>
         public async Task UnloadSyncSettingDialog()
         {
-            if (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.searching)
+            if (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.running)
             {
                 StopPjSearch();
-                while (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.searching)
+                while (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.running)
                 {
                     await Task.Delay(100);
                 }
@@ -233,7 +233,7 @@ namespace ContentsManagementApp.ViewModel
             {
                 return;
             }
-            if (_searchRet != CEconSearchMgr._e_EconSearchRet.Success)
+            if (_searchRet != CEconSearchMgr._e_EconSearchRet._e_EconSearchRetSuccess)
             {
                 App.ShowWarningBox("SEARCH_NETWORK_PROJECTOR_ERROR_MESSAGE", "SEARCH_PROJECTOR_ERROR_DIALOG_CAPTION");
                 return;
@@ -399,14 +399,14 @@ namespace ContentsManagementApp.ViewModel
         /// <summary>
         /// Search is stopped and awaited before the result list is built, so the search threads
         /// cannot add to SearchProjectorList while the recent list is gathered. This waits with no
-        /// timeout, so it only ends once the state leaves searching.
+        /// timeout, so it only ends once the state leaves running.
         /// </summary>
         private async void EntryButtonClicked()
         {
-            if (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.searching)
+            if (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.running)
             {
                 StopPjSearch();
-                while (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.searching)
+                while (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.running)
                 {
                     await Task.Delay(500);
                 }
@@ -553,10 +553,10 @@ namespace ContentsManagementApp.ViewModel
         {
             if (tab_LoadedIndex != Tab_SelectIndex)
             {
-                if (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.searching)
+                if (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.running)
                 {
                     StopPjSearch();
-                    while (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.searching)
+                    while (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.running)
                     {
                         await Task.Delay(100);
                     }
@@ -605,7 +605,7 @@ namespace ContentsManagementApp.ViewModel
 
         public bool IsProjectorSearching() 
         {
-            if (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.searching)
+            if (ProjectorConnectionManager.SearchState == ProjectorConectionManager.SearchProjectorState.running)
             {
                 return true;
             }
