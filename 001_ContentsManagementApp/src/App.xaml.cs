@@ -151,6 +151,37 @@ namespace ContentsManagementApp
         }
 
         /// <summary>
+        /// 擬似モーダルで表示中のダイアログ
+        /// </summary>
+        private static Window pseudoModalDialog;
+
+        /// <summary>
+        /// メインウィンドウを無効にしてダイアログをモードレス表示する（同時に一つだけ）
+        /// </summary>
+        public static void ShowPseudoModalDialog(Window dialog)
+        {
+            ClosePseudoModalDialog();
+            pseudoModalDialog = dialog;
+            dialog.Owner = Current.MainWindow;
+            dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            Current.MainWindow.IsEnabled = false;
+            dialog.Show();
+        }
+
+        /// <summary>
+        /// 擬似モーダルのダイアログを閉じ、メインウィンドウを有効に戻す
+        /// </summary>
+        public static void ClosePseudoModalDialog()
+        {
+            if (pseudoModalDialog == null) {
+                return;
+            }
+            Current.MainWindow.IsEnabled = true;
+            pseudoModalDialog.Close();
+            pseudoModalDialog = null;
+        }
+
+        /// <summary>
         /// メインウィンドウをオーナーにしてモーダルダイアログを表示する
         /// </summary>
         public static bool? ShowDialog(Window dlg, object vm)

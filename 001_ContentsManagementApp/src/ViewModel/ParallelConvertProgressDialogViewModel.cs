@@ -197,7 +197,7 @@ namespace ContentsManagementApp.ViewModel
 				mP4Param.UseCABAC = 1u;
 				mP4Param.BPictureCount = 2u;
 				mP4Param.Complexity = 50u;
-				mP4Param.AudioEncodeMode = MP4ConverterCL.MP4AudioMode.MP4AudioModeAAC_128kBPS;
+				mP4Param.AudioEncodeMode = MP4ConverterCL.MP4AudioMode.AAC_128kbps;
 				mP4Param.DebugLog = 0u;
 				MP4ParamTable[i] = mP4Param;
 			}
@@ -533,9 +533,9 @@ namespace ContentsManagementApp.ViewModel
 		/// </summary>
 		public string GetErrorMessage(int _errCode)
 		{
-			if (_errCode != -2147220821)
+			if (_errCode != (int)MJpegConverterCL.eMJError.MJERR_CHUNK_SIZE_ERR)
 			{
-				if (_errCode == -2147220820)
+				if (_errCode == (int)MJpegConverterCL.eMJError.MJERR_DISK_SPECE_ERR)
 				{
 					return App.LoadString("COMMON_ERROR_MESSAGE_FREE_SPACE");
 				}

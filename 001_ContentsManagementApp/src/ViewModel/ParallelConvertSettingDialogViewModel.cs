@@ -63,12 +63,12 @@ namespace ContentsManagementApp.ViewModel
 
 		private void OkButtonClicked()
 		{
-			CloseDialog(isSetDialogResultTrue: true);
+			CloseDialog(result: true);
 		}
 
 		private void CanceledButtonClicked()
 		{
-			CloseDialog(isSetDialogResultTrue: false);
+			CloseDialog(result: false);
 		}
 	}
 }
