@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using System.Windows.Threading;
 using ContentsManagementApp.Model;
 using ContentsManagementApp.View;
 
@@ -202,6 +204,95 @@ namespace ContentsManagementApp
         public static DragDropEffects DoDragDrop(DependencyObject source, object data, DragDropEffects effects)
         {
             return DragDrop.DoDragDrop(source, data, effects);
+        }
+
+        /// <summary>
+        /// 表示中の並行変換進捗ダイアログ（無ければ null）
+        /// </summary>
+        public static ParallelConvertProgressDialog GetConvertProgressDialog()
+        {
+            return Current?.Windows.OfType<ParallelConvertProgressDialog>().FirstOrDefault();
+        }
+
+        /// <summary>
+        /// 処理中表示（待機リング）のウィンドウ
+        /// </summary>
+        private static Window waitingRingWindow;
+        private static DateTime waitingRingShownTime;
+        private static bool waitingRingTimedShowing;
+
+        /// <summary>
+        /// 時間指定表示のとき、待機リングを表示しておく最短時間
+        /// </summary>
+        private static readonly TimeSpan WAITING_RING_MIN_SHOWING = TimeSpan.FromSeconds(1);
+
+        /// <summary>
+        /// メインウィンドウの上に待機リングを表示する（モードレス、表示中はメインウィンドウを操作できない）
+        /// </summary>
+        /// <param name="isTimedShowing">true なら処理がすぐ終わっても最短時間は表示する</param>
+        public static void ShowWaitingRing(string text, bool isTimedShowing)
+        {
+            CloseWaitingRingWindow(waitingRingWindow);
+            Window owner = Current.MainWindow;
+            waitingRingWindow = new Window {
+                Content = new WaitingRing { Text = text, Width = 200, Height = 200, IsActive = true },
+                Owner = owner,
+                WindowStyle = WindowStyle.None,
+                AllowsTransparency = true,
+                Background = Brushes.Transparent,
+                ResizeMode = ResizeMode.NoResize,
+                ShowInTaskbar = false,
+                SizeToContent = SizeToContent.WidthAndHeight,
+                WindowStartupLocation = WindowStartupLocation.CenterOwner,
+            };
+            waitingRingShownTime = DateTime.Now;
+            waitingRingTimedShowing = isTimedShowing;
+            owner.IsEnabled = false;
+            waitingRingWindow.Show();
+        }
+
+        /// <summary>
+        /// 待機リングの進捗（0～1000）を更新する（ワーカースレッドからも呼ばれる）
+        /// </summary>
+        public static void UpdateWatingRingProgress(int permille)
+        {
+            Current.Dispatcher.BeginInvoke(new Action(() => {
+                if (waitingRingWindow?.Content is WaitingRing ring) {
+                    ring.ProgressPercent = permille / 10;
+                }
+            }));
+        }
+
+        /// <summary>
+        /// 待機リングを閉じる（続けて呼ばれても2回目は何もしない）
+        /// </summary>
+        public static void CloseWaitingRing()
+        {
+            Window window = waitingRingWindow;
+            if (window == null) {
+                return;
+            }
+            waitingRingWindow = null;
+            TimeSpan rest = WAITING_RING_MIN_SHOWING - (DateTime.Now - waitingRingShownTime);
+            if (waitingRingTimedShowing && rest > TimeSpan.Zero) {
+                var timer = new DispatcherTimer { Interval = rest };
+                timer.Tick += (s, e) => { timer.Stop(); CloseWaitingRingWindow(window); };
+                timer.Start();
+            } else {
+                CloseWaitingRingWindow(window);
+            }
+        }
+
+        private static void CloseWaitingRingWindow(Window window)
+        {
+            if (window == null) {
+                return;
+            }
+            if (window.Content is WaitingRing ring) {
+                ring.IsActive = false;
+            }
+            window.Owner.IsEnabled = true;
+            window.Close();
         }
 
         [StructLayout(LayoutKind.Sequential)]
