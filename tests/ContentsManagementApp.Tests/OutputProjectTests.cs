@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using ContentsManagementApp.Model;
+using Xunit;
+
+namespace ContentsManagementApp.Tests
+{
+    // J53: outputting a project to a drive copies its projector folder and its auto-start file
+    public class OutputProjectTests
+    {
+        [Fact]
+        public void OutputProject_CopiesMediaXmlAndAutoStartAndDropsStaleFiles()
+        {
+            using (var dir = new TestFolder()) {
+                string src = dir.Combine("src");
+                string srcPj = ProjectFolderManager.GetProjectorFolder(src);
+                ProjectFolderManager.CreateProjectFolders(srcPj);
+                File.WriteAllText(Path.Combine(src, "AUTOSTART.SFC"), "<autostart/>");
+                new GroupXml(srcPj).Export(new List<string> { "PJ-A" });
+                new PlaylistsXml(srcPj).Export(new ObservableCollection<PlaylistInfo>());
+                new CalendarListsXml(srcPj).Export(new ScheduleInfoList());
+                string movie = PlaylistContentsData.CreateContentRelativePath(MediaInfo.Category.Movie, "a.avi");
+                string thumb = PlaylistContentsData.CreateThubmailRelativePath(MediaInfo.Category.Movie, 1);
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(srcPj, thumb)));
+                File.WriteAllBytes(Path.Combine(srcPj, movie), new byte[4096]);
+                File.WriteAllBytes(Path.Combine(srcPj, thumb), new byte[16]);
+                new MedialistXml(srcPj).Export(new List<MediaInfo> { new MediaInfo(MediaInfo.Category.Movie, 1, movie, thumb, 10, "a.avi", null) });
+
+                string dst = dir.Combine("drive");
+                string dstPj = ProjectFolderManager.GetProjectorFolder(dst);
+                Directory.CreateDirectory(Path.Combine(dstPj, "MEDIA", "MOVIE"));
+                File.WriteAllText(Path.Combine(dstPj, "MEDIA", "MOVIE", "old.avi"), "stale");
+
+                var util = new ProjectCopyUtil();
+                util.Initialize();
+                util.OutputProject(src, dst);
+
+                Assert.Equal(4096, new FileInfo(Path.Combine(dstPj, movie)).Length);
+                Assert.True(File.Exists(Path.Combine(dstPj, thumb)));
+                Assert.Equal(new[] { "PJ-A" }, new GroupXml(dstPj).Import());
+                Assert.Single(new MedialistXml(dstPj).Import());
+                Assert.True(File.Exists(Path.Combine(dst, "AUTOSTART.SFC")));
+                Assert.False(File.Exists(Path.Combine(dstPj, "MEDIA", "MOVIE", "old.avi")));
+                Assert.Equal(1000, util.ProgressPermille);
+            }
+        }
+    }
+}
