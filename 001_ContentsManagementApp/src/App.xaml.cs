@@ -215,11 +215,13 @@ namespace ContentsManagementApp
         }
 
         /// <summary>
-        /// 処理中表示（待機リング）のウィンドウ
+        /// 処理中表示（待機リング）のウィンドウ（表示中、最短表示時間を待って閉じる途中）
         /// </summary>
         private static Window waitingRingWindow;
+        private static Window closingWaitingRingWindow;
         private static DateTime waitingRingShownTime;
         private static bool waitingRingTimedShowing;
+        private static bool mainWindowWasEnabled;
 
         /// <summary>
         /// 時間指定表示のとき、待機リングを表示しておく最短時間
@@ -232,6 +234,7 @@ namespace ContentsManagementApp
         /// <param name="isTimedShowing">true なら処理がすぐ終わっても最短時間は表示する</param>
         public static void ShowWaitingRing(string text, bool isTimedShowing)
         {
+            CloseWaitingRingWindow(closingWaitingRingWindow);
             CloseWaitingRingWindow(waitingRingWindow);
             Window owner = Current.MainWindow;
             waitingRingWindow = new Window {
@@ -247,6 +250,7 @@ namespace ContentsManagementApp
             };
             waitingRingShownTime = DateTime.Now;
             waitingRingTimedShowing = isTimedShowing;
+            mainWindowWasEnabled = owner.IsEnabled;
             owner.IsEnabled = false;
             waitingRingWindow.Show();
         }
@@ -275,6 +279,7 @@ namespace ContentsManagementApp
             waitingRingWindow = null;
             TimeSpan rest = WAITING_RING_MIN_SHOWING - (DateTime.Now - waitingRingShownTime);
             if (waitingRingTimedShowing && rest > TimeSpan.Zero) {
+                closingWaitingRingWindow = window;
                 var timer = new DispatcherTimer { Interval = rest };
                 timer.Tick += (s, e) => { timer.Stop(); CloseWaitingRingWindow(window); };
                 timer.Start();
@@ -283,15 +288,19 @@ namespace ContentsManagementApp
             }
         }
 
+        /// <summary>
+        /// 待機リングのウィンドウを閉じ、メインウィンドウを表示前の状態に戻す（閉じたものは何もしない）
+        /// </summary>
         private static void CloseWaitingRingWindow(Window window)
         {
-            if (window == null) {
+            if (window == null || !window.IsVisible) {
                 return;
             }
-            if (window.Content is WaitingRing ring) {
-                ring.IsActive = false;
+            if (window == closingWaitingRingWindow) {
+                closingWaitingRingWindow = null;
             }
-            window.Owner.IsEnabled = true;
+            ((WaitingRing)window.Content).IsActive = false;
+            window.Owner.IsEnabled = mainWindowWasEnabled;
             window.Close();
         }
 
