@@ -46,9 +46,8 @@ namespace ContentsManagementApp
             FilterUserShapeData.CreateFileTable();
             AcceptableMovieInfo.CreateTable();
 
-            var mainWindow = new MainWindow();
-            MainWindow = mainWindow;
-            mainWindow.Show();
+            // MainWindow は自身を Application.MainWindow にする
+            new MainWindow().Show();
             splash.Close();
         }
 

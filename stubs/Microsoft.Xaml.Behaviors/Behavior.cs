@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Xaml.Behaviors.Behavior / Behavior<T> (Microsoft.Xaml.Behaviors.Wpf is not served here):
-// an object attached to an element through Interaction.GetBehaviors, with OnAttached / OnDetaching hooks.
+// an object attached to an element through Interaction.GetBehaviors, with an OnAttached hook.
 using System;
 using System.Windows;
 
@@ -7,44 +7,21 @@ namespace Microsoft.Xaml.Behaviors
 {
     public abstract class Behavior : Freezable, IAttachedObject
     {
-        private readonly Type _associatedType;
-
-        internal Behavior(Type associatedType)
-        {
-            _associatedType = associatedType;
-        }
-
-        public DependencyObject AssociatedObject { get; private set; }
+        protected DependencyObject AttachedTo { get; private set; }
 
         public void Attach(DependencyObject dependencyObject)
         {
-            if (dependencyObject == AssociatedObject) return;
-            if (AssociatedObject != null)
-                throw new InvalidOperationException("The behavior is already attached to another object.");
-            if (dependencyObject != null && !_associatedType.IsInstanceOfType(dependencyObject))
-                throw new InvalidOperationException(GetType().Name + " can only be attached to a " + _associatedType.Name + ".");
-            AssociatedObject = dependencyObject;
-            if (dependencyObject != null) OnAttached();
-        }
-
-        public void Detach()
-        {
-            if (AssociatedObject == null) return;
-            OnDetaching();
-            AssociatedObject = null;
+            AttachedTo = dependencyObject;
+            OnAttached();
         }
 
         protected virtual void OnAttached() { }
-
-        protected virtual void OnDetaching() { }
 
         protected override Freezable CreateInstanceCore() => (Freezable)Activator.CreateInstance(GetType());
     }
 
     public abstract class Behavior<T> : Behavior where T : DependencyObject
     {
-        protected Behavior() : base(typeof(T)) { }
-
-        protected new T AssociatedObject => (T)base.AssociatedObject;
+        protected T AssociatedObject => (T)AttachedTo;
     }
 }

@@ -20,70 +20,48 @@ namespace Microsoft.Xaml.Behaviors
         private static readonly DependencyProperty TriggersStoreProperty = DependencyProperty.RegisterAttached(
             "TriggersStore", typeof(TriggerCollection), typeof(Interaction), new PropertyMetadata(null));
 
-        // XAML's <i:Interaction.Behaviors> adds to the collection this returns; it is attached to obj at once.
-        public static BehaviorCollection GetBehaviors(DependencyObject obj)
-        {
-            var behaviors = (BehaviorCollection)obj.GetValue(BehaviorsStoreProperty);
-            if (behaviors == null)
-            {
-                behaviors = new BehaviorCollection();
-                obj.SetValue(BehaviorsStoreProperty, behaviors);
-                behaviors.Attach(obj);
-            }
-            return behaviors;
-        }
+        // XAML's <i:Interaction.Behaviors> adds to the collection this returns; its items attach to obj as added.
+        public static BehaviorCollection GetBehaviors(DependencyObject obj) => GetCollection<BehaviorCollection>(obj, BehaviorsStoreProperty);
 
-        public static TriggerCollection GetTriggers(DependencyObject obj)
+        public static TriggerCollection GetTriggers(DependencyObject obj) => GetCollection<TriggerCollection>(obj, TriggersStoreProperty);
+
+        private static T GetCollection<T>(DependencyObject obj, DependencyProperty store) where T : Freezable, IAttachedObject, new()
         {
-            var triggers = (TriggerCollection)obj.GetValue(TriggersStoreProperty);
-            if (triggers == null)
+            var collection = (T)obj.GetValue(store);
+            if (collection == null)
             {
-                triggers = new TriggerCollection();
-                obj.SetValue(TriggersStoreProperty, triggers);
-                triggers.Attach(obj);
+                collection = new T();
+                obj.SetValue(store, collection);
+                collection.Attach(obj);
             }
-            return triggers;
+            return collection;
         }
     }
 
     public interface IAttachedObject
     {
-        DependencyObject AssociatedObject { get; }
-
         void Attach(DependencyObject dependencyObject);
-
-        void Detach();
     }
 
-    // Items attach to the collection's object when added (or when the collection is attached) and detach when removed.
+    // Items attach to the collection's element when they are added.
     public abstract class AttachableCollection<T> : FreezableCollection<T>, IAttachedObject
         where T : DependencyObject, IAttachedObject
     {
+        private DependencyObject associatedObject;
+
         protected AttachableCollection()
         {
-            ((INotifyCollectionChanged)this).CollectionChanged += OnItemsChanged;
+            ((INotifyCollectionChanged)this).CollectionChanged += (s, e) =>
+            {
+                if (e.NewItems != null && associatedObject != null)
+                    foreach (T item in e.NewItems) item.Attach(associatedObject);
+            };
         }
-
-        public DependencyObject AssociatedObject { get; private set; }
 
         public void Attach(DependencyObject dependencyObject)
         {
-            AssociatedObject = dependencyObject;
+            associatedObject = dependencyObject;
             foreach (T item in this) item.Attach(dependencyObject);
-        }
-
-        public void Detach()
-        {
-            foreach (T item in this) item.Detach();
-            AssociatedObject = null;
-        }
-
-        private void OnItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            if (e.OldItems != null)
-                foreach (T item in e.OldItems) item.Detach();
-            if (e.NewItems != null && AssociatedObject != null)
-                foreach (T item in e.NewItems) item.Attach(AssociatedObject);
         }
     }
 
@@ -95,10 +73,5 @@ namespace Microsoft.Xaml.Behaviors
     public sealed class TriggerCollection : AttachableCollection<TriggerBase>
     {
         protected override Freezable CreateInstanceCore() => new TriggerCollection();
-    }
-
-    public sealed class TriggerActionCollection : AttachableCollection<TriggerAction>
-    {
-        protected override Freezable CreateInstanceCore() => new TriggerActionCollection();
     }
 }

@@ -12,97 +12,58 @@ namespace Microsoft.Xaml.Behaviors
     public abstract class TriggerBase : Freezable, IAttachedObject
     {
         private static readonly DependencyPropertyKey ActionsPropertyKey = DependencyProperty.RegisterReadOnly(
-            "Actions", typeof(TriggerActionCollection), typeof(TriggerBase), new PropertyMetadata(null));
-
-        public static readonly DependencyProperty ActionsProperty = ActionsPropertyKey.DependencyProperty;
+            "Actions", typeof(FreezableCollection<TriggerAction>), typeof(TriggerBase), new PropertyMetadata(null));
 
         protected TriggerBase()
         {
             // As a property value the actions share the trigger's inheritance context (and so the element's bindings).
-            SetValue(ActionsPropertyKey, new TriggerActionCollection());
+            SetValue(ActionsPropertyKey, new FreezableCollection<TriggerAction>());
         }
 
-        public TriggerActionCollection Actions => (TriggerActionCollection)GetValue(ActionsProperty);
+        public FreezableCollection<TriggerAction> Actions => (FreezableCollection<TriggerAction>)GetValue(ActionsPropertyKey.DependencyProperty);
 
-        public DependencyObject AssociatedObject { get; private set; }
+        protected DependencyObject AssociatedObject { get; private set; }
 
         public void Attach(DependencyObject dependencyObject)
         {
-            if (dependencyObject == AssociatedObject) return;
-            if (AssociatedObject != null)
-                throw new InvalidOperationException("The trigger is already attached to another object.");
             AssociatedObject = dependencyObject;
-            Actions.Attach(dependencyObject);
             OnAttached();
         }
 
-        public void Detach()
+        protected abstract void OnAttached();
+
+        protected void InvokeActions()
         {
-            if (AssociatedObject == null) return;
-            OnDetaching();
-            Actions.Detach();
-            AssociatedObject = null;
-        }
-
-        protected virtual void OnAttached() { }
-
-        protected virtual void OnDetaching() { }
-
-        protected void InvokeActions(object parameter)
-        {
-            foreach (TriggerAction action in Actions) action.Invoke(parameter);
+            foreach (TriggerAction action in Actions) action.Invoke();
         }
 
         protected override Freezable CreateInstanceCore() => (Freezable)Activator.CreateInstance(GetType());
     }
 
-    // Runs its actions, with the event args, whenever the associated object raises the event named EventName
-    // (a CLR event, routed ones included, looked up by name).
+    // Runs its actions whenever the associated object raises the event named EventName (a CLR event, routed ones
+    // included, looked up by name).
     public class EventTrigger : TriggerBase
     {
         private static readonly MethodInfo OnEventMethod =
             typeof(EventTrigger).GetMethod(nameof(OnEvent), BindingFlags.NonPublic | BindingFlags.Instance);
 
-        private EventInfo _event;
-        private Delegate _handler;
-
-        public EventTrigger() { }
-
-        public EventTrigger(string eventName) { EventName = eventName; }
-
         public string EventName { get; set; }
 
         protected override void OnAttached()
         {
-            if (string.IsNullOrEmpty(EventName)) return;
-            _event = AssociatedObject.GetType().GetEvent(EventName);
-            if (_event == null)
+            EventInfo info = AssociatedObject.GetType().GetEvent(EventName);
+            if (info == null)
                 throw new ArgumentException("No event '" + EventName + "' on " + AssociatedObject.GetType().Name + ".");
             // (object, EventArgs) binds to any (object, XxxEventArgs) handler type.
-            _handler = Delegate.CreateDelegate(_event.EventHandlerType, this, OnEventMethod);
-            _event.AddEventHandler(AssociatedObject, _handler);
+            info.AddEventHandler(AssociatedObject, Delegate.CreateDelegate(info.EventHandlerType, this, OnEventMethod));
         }
 
-        protected override void OnDetaching()
-        {
-            _event?.RemoveEventHandler(AssociatedObject, _handler);
-            _event = null;
-            _handler = null;
-        }
-
-        private void OnEvent(object sender, EventArgs e) => InvokeActions(e);
+        private void OnEvent(object sender, EventArgs e) => InvokeActions();
     }
 
-    public abstract class TriggerAction : Freezable, IAttachedObject
+    public abstract class TriggerAction : Freezable
     {
-        public DependencyObject AssociatedObject { get; private set; }
-
-        public void Attach(DependencyObject dependencyObject) { AssociatedObject = dependencyObject; }
-
-        public void Detach() { AssociatedObject = null; }
-
-        // parameter: the event args of the trigger that fired.
-        public abstract void Invoke(object parameter);
+        public abstract void Invoke();
 
         protected override Freezable CreateInstanceCore() => (Freezable)Activator.CreateInstance(GetType());
     }
@@ -128,7 +89,7 @@ namespace Microsoft.Xaml.Behaviors
             set => SetValue(CommandParameterProperty, value);
         }
 
-        public override void Invoke(object parameter)
+        public override void Invoke()
         {
             ICommand command = Command;
             object commandParameter = CommandParameter;

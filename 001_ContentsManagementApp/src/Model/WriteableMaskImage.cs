@@ -54,30 +54,9 @@ namespace ContentsManagementApp.Model
                 }
             }
 
-            if (yOrg < 0)
-            {
-                height += yOrg;
-                yOrg = 0;
-            }
-            if (xOrg < 0)
-            {
-                width += xOrg;
-                xOrg = 0;
-            }
-
-            int iw = image.PixelWidth;
-            int ih = image.PixelHeight;
-            if (width <= 0 || height <= 0 || xOrg >= iw || yOrg >= ih)
+            if (!Clip(image, ref xOrg, ref yOrg, ref width, ref height))
             {
                 return;
-            }
-            if (xOrg + width > iw)
-            {
-                width = iw - xOrg;
-            }
-            if (yOrg + height > ih)
-            {
-                height = ih - yOrg;
             }
             int stride = image.BackBufferStride;
             // BackBuffer はメモリの先頭アドレスを指している
@@ -116,33 +95,11 @@ namespace ContentsManagementApp.Model
                 colorTbl[v] = (a << 24) | (c << 16) | (c << 8) | c;
             }
 
-            int srcOfs = 0;
-            if (yOrg < 0)
-            {
-                height += yOrg;
-                srcOfs -= yOrg * grayStride;
-                yOrg = 0;
-            }
-            if (xOrg < 0)
-            {
-                width += xOrg;
-                srcOfs -= xOrg;
-                xOrg = 0;
-            }
-
-            int iw = image.PixelWidth;
-            int ih = image.PixelHeight;
-            if (width <= 0 || height <= 0 || xOrg >= iw || yOrg >= ih)
+            // 左・上で切り取った分だけグレー画像の読み出し位置もずらす
+            int srcOfs = -Math.Min(yOrg, 0) * grayStride - Math.Min(xOrg, 0);
+            if (!Clip(image, ref xOrg, ref yOrg, ref width, ref height))
             {
                 return;
-            }
-            if (xOrg + width > iw)
-            {
-                width = iw - xOrg;
-            }
-            if (yOrg + height > ih)
-            {
-                height = ih - yOrg;
             }
             int stride = image.BackBufferStride;
             int[] line = new int[width];
@@ -159,6 +116,40 @@ namespace ContentsManagementApp.Model
                 backBuffer += stride;
             }
             image.AddDirtyRect(new Int32Rect(xOrg, yOrg, width, height));
+        }
+
+        /// <summary>
+        /// 描画範囲を画像の内側に切り詰める
+        /// </summary>
+        /// <returns>描く部分が残れば true</returns>
+        private static bool Clip(WriteableBitmap image, ref int xOrg, ref int yOrg, ref int width, ref int height)
+        {
+            if (yOrg < 0)
+            {
+                height += yOrg;
+                yOrg = 0;
+            }
+            if (xOrg < 0)
+            {
+                width += xOrg;
+                xOrg = 0;
+            }
+
+            int iw = image.PixelWidth;
+            int ih = image.PixelHeight;
+            if (width <= 0 || height <= 0 || xOrg >= iw || yOrg >= ih)
+            {
+                return false;
+            }
+            if (xOrg + width > iw)
+            {
+                width = iw - xOrg;
+            }
+            if (yOrg + height > ih)
+            {
+                height = ih - yOrg;
+            }
+            return true;
         }
     }
 }
