@@ -289,6 +289,7 @@ namespace ContentsManagementApp
 
         /// <summary>
         /// 待機リングのウィンドウを閉じ、メインウィンドウを表示前の状態に戻す（閉じたものは何もしない）
+        /// 擬似モーダルのダイアログが開いている間は無効のままにする
         /// </summary>
         private static void CloseWaitingRingWindow(Window window)
         {
@@ -299,7 +300,7 @@ namespace ContentsManagementApp
                 closingWaitingRingWindow = null;
             }
             ((WaitingRing)window.Content).IsActive = false;
-            window.Owner.IsEnabled = mainWindowWasEnabled;
+            window.Owner.IsEnabled = mainWindowWasEnabled && pseudoModalDialog == null;
             window.Close();
         }
 
