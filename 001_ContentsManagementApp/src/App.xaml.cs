@@ -65,7 +65,8 @@ namespace ContentsManagementApp
         private static string MakeMessage(string msgKey, string param)
         {
             string text = LoadString(msgKey);
-            if (string.IsNullOrEmpty(param)) {
+            if (string.IsNullOrEmpty(param))
+            {
                 return text;
             }
             return text.Contains("{0}") ? string.Format(text, param) : text + Environment.NewLine + param;
@@ -102,7 +103,8 @@ namespace ContentsManagementApp
         public static MessageBoxResult ShowMessageBox(string text, string caption, MessageBoxButton button, MessageBoxImage image, MessageBoxResult defaultResult = MessageBoxResult.None)
         {
             Window owner = Current?.MainWindow;
-            if (owner != null && owner.IsVisible) {
+            if (owner != null && owner.IsVisible)
+            {
                 return MessageBox.Show(owner, text, caption, button, image, defaultResult);
             }
             return MessageBox.Show(text, caption, button, image, defaultResult);
@@ -113,13 +115,19 @@ namespace ContentsManagementApp
         /// </summary>
         public static void LogException(Exception ex)
         {
-            try {
-                lock (logLock) {
+            try
+            {
+                lock (logLock)
+                {
                     File.AppendAllText(Path.Combine(Path.GetTempPath(), "ContentsManagementApp.log"),
                         DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss ") + ex + Environment.NewLine);
                 }
-            } catch (IOException) {
-            } catch (UnauthorizedAccessException) {
+            }
+            catch (IOException)
+            {
+            }
+            catch (UnauthorizedAccessException)
+            {
             }
         }
 
@@ -174,7 +182,8 @@ namespace ContentsManagementApp
         /// </summary>
         public static void ClosePseudoModalDialog()
         {
-            if (pseudoModalDialog == null) {
+            if (pseudoModalDialog == null)
+            {
                 return;
             }
             Current.MainWindow.IsEnabled = true;
@@ -190,9 +199,12 @@ namespace ContentsManagementApp
             dlg.DataContext = vm;
             dlg.Owner = Current.MainWindow;
             IncDialogCount();
-            try {
+            try
+            {
                 return dlg.ShowDialog();
-            } finally {
+            }
+            finally
+            {
                 DecDialogCount();
             }
         }
@@ -236,7 +248,8 @@ namespace ContentsManagementApp
             CloseWaitingRingWindow(closingWaitingRingWindow);
             CloseWaitingRingWindow(waitingRingWindow);
             Window owner = Current.MainWindow;
-            waitingRingWindow = new Window {
+            waitingRingWindow = new Window
+            {
                 Content = new WaitingRing { Text = text, Width = 200, Height = 200, IsActive = true },
                 Owner = owner,
                 WindowStyle = WindowStyle.None,
@@ -259,8 +272,10 @@ namespace ContentsManagementApp
         /// </summary>
         public static void UpdateWatingRingProgress(int permille)
         {
-            Current.Dispatcher.BeginInvoke(new Action(() => {
-                if (waitingRingWindow?.Content is WaitingRing ring) {
+            Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (waitingRingWindow?.Content is WaitingRing ring)
+                {
                     ring.ProgressPercent = permille / 10;
                 }
             }));
@@ -272,17 +287,21 @@ namespace ContentsManagementApp
         public static void CloseWaitingRing()
         {
             Window window = waitingRingWindow;
-            if (window == null) {
+            if (window == null)
+            {
                 return;
             }
             waitingRingWindow = null;
             TimeSpan rest = WAITING_RING_MIN_SHOWING - (DateTime.Now - waitingRingShownTime);
-            if (waitingRingTimedShowing && rest > TimeSpan.Zero) {
+            if (waitingRingTimedShowing && rest > TimeSpan.Zero)
+            {
                 closingWaitingRingWindow = window;
                 var timer = new DispatcherTimer { Interval = rest };
                 timer.Tick += (s, e) => { timer.Stop(); CloseWaitingRingWindow(window); };
                 timer.Start();
-            } else {
+            }
+            else
+            {
                 CloseWaitingRingWindow(window);
             }
         }
@@ -293,10 +312,12 @@ namespace ContentsManagementApp
         /// </summary>
         private static void CloseWaitingRingWindow(Window window)
         {
-            if (window == null || !window.IsVisible) {
+            if (window == null || !window.IsVisible)
+            {
                 return;
             }
-            if (window == closingWaitingRingWindow) {
+            if (window == closingWaitingRingWindow)
+            {
                 closingWaitingRingWindow = null;
             }
             ((WaitingRing)window.Content).IsActive = false;
@@ -330,7 +351,8 @@ namespace ContentsManagementApp
         private static Version GetOSVersion()
         {
             var info = new OSVERSIONINFOEX { dwOSVersionInfoSize = Marshal.SizeOf(typeof(OSVERSIONINFOEX)) };
-            if (RtlGetVersion(ref info) == 0) {
+            if (RtlGetVersion(ref info) == 0)
+            {
                 return new Version(info.dwMajorVersion, info.dwMinorVersion);
             }
             return Environment.OSVersion.Version;
@@ -361,7 +383,8 @@ namespace ContentsManagementApp
             get
             {
                 var source = Current?.MainWindow == null ? null : PresentationSource.FromVisual(Current.MainWindow);
-                if (source?.CompositionTarget == null) {
+                if (source?.CompositionTarget == null)
+                {
                     return new Point(1.0, 1.0);
                 }
                 Matrix m = source.CompositionTarget.TransformToDevice;

@@ -66,8 +66,10 @@ namespace ContentsManagementApp
             DataContext = viewModel;
 
             // 履歴による戻る・進むは編集画面の終了確認を通らないので行わない
-            mainWindow_Frame.Navigating += (s, e) => {
-                if (e.NavigationMode == NavigationMode.Back || e.NavigationMode == NavigationMode.Forward) {
+            mainWindow_Frame.Navigating += (s, e) =>
+            {
+                if (e.NavigationMode == NavigationMode.Back || e.NavigationMode == NavigationMode.Forward)
+                {
                     e.Cancel = true;
                 }
             };
@@ -80,11 +82,13 @@ namespace ContentsManagementApp
 
             // 前回のウィンドウ位置を復元する（最小化では開かない）
             AppConfigData config = AppConfigDataManager.GetInstance().configData;
-            if (config.isPlacementValid) {
+            if (config.isPlacementValid)
+            {
                 WINDOWPLACEMENT placement = config.prevPlacement;
                 placement.length = Marshal.SizeOf(typeof(WINDOWPLACEMENT));
                 placement.flags = 0;
-                if (placement.showCmd == SW_SHOWMINIMIZED) {
+                if (placement.showCmd == SW_SHOWMINIMIZED)
+                {
                     placement.showCmd = SW_SHOWNORMAL;
                 }
                 SetWindowPlacement(hwnd, ref placement);
@@ -96,7 +100,8 @@ namespace ContentsManagementApp
 
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            if (msg == WM_DEVICECHANGE) {
+            if (msg == WM_DEVICECHANGE)
+            {
                 viewModel.OnDeviceChanged();
             }
             return IntPtr.Zero;
@@ -105,14 +110,16 @@ namespace ContentsManagementApp
         protected override void OnClosing(CancelEventArgs e)
         {
             base.OnClosing(e);
-            if (!viewModel.CheckProjectClose()) {
+            if (!viewModel.CheckProjectClose())
+            {
                 e.Cancel = true;
                 return;
             }
 
             // ウィンドウ位置を保存して設定ファイルを書き出す
             AppConfigDataManager config = AppConfigDataManager.GetInstance();
-            if (GetWindowPlacement(new WindowInteropHelper(this).Handle, out WINDOWPLACEMENT placement)) {
+            if (GetWindowPlacement(new WindowInteropHelper(this).Handle, out WINDOWPLACEMENT placement))
+            {
                 config.configData.prevPlacement = placement;
                 config.configData.isPlacementValid = true;
             }

@@ -124,6 +124,16 @@ static const char *setting(void)
     return list && *list ? list : "127.0.0.1";
 }
 
+/* The next entry of the setting's comma list into entry; 0 at its end */
+static int next_entry(const char **p, char *entry)
+{
+    size_t len = strcspn(*p, ",");
+    if (!**p) return 0;
+    snprintf(entry, ADDR_LEN, "%.*s", (int)len, *p);
+    *p += len + ((*p)[len] == ',');
+    return 1;
+}
+
 /* Adds addr to the search as host:port, taking a missing port from the setting's entries for that host. */
 static void add_address(SEARCH *s, const char *addr)
 {
@@ -132,10 +142,7 @@ static void add_address(SEARCH *s, const char *addr)
     split(addr, host, sizeof host, &port);
     if (port == 0) {
         const char *p = setting();
-        while (*p) {
-            size_t len = strcspn(p, ",");
-            snprintf(entry, sizeof entry, "%.*s", (int)len, p);
-            p += len + (p[len] == ',');
+        while (next_entry(&p, entry)) {
             split(entry, ehost, sizeof ehost, &eport);
             if (eport != 0 && strcmp(ehost, host) == 0 && s->count < MAX_ADDR) {
                 snprintf(s->addr[s->count++], ADDR_LEN, "%s:%d", host, eport);
@@ -307,26 +314,24 @@ int NMW_AddSearchProjector(const uint16_t *szName, const uint16_t *szIPAddr)
     return ret;
 }
 
+/* The program always deletes all the addresses (bAll) */
 int NMW_DeleteSearchProjector(int32_t bAll, const uint16_t *strName, const uint16_t *strIPAddr)
 {
-    char addr[ADDR_LEN];
+    (void)bAll;
     (void)strName;
-    if (!bAll && !to_ascii(strIPAddr, addr, sizeof addr)) return ENGINE_ERROR_PARAMETER;
+    (void)strIPAddr;
     pthread_mutex_lock(&g_lock);
-    for (int i = 0; i < g_target_count;) {
-        if (bAll || strcmp(g_target[i], addr) == 0) memmove(g_target[i], g_target[i + 1], (size_t)(--g_target_count - i) * ADDR_LEN);
-        else i++;
-    }
+    g_target_count = 0;
     pthread_mutex_unlock(&g_lock);
     return ENGINE_ERROR_SUCCESS;
 }
 
-/* -1: all the projectors found so far */
+/* The program always deletes all the projectors found so far (-1) */
 int NMW_DeleteProjectorInfo(int nProjectorID)
 {
+    (void)nProjectorID;
     pthread_mutex_lock(&g_lock);
-    if (nProjectorID == -1) g_found_count = 0;
-    else if (nProjectorID >= 1 && nProjectorID <= g_found_count) g_found[nProjectorID - 1][0] = 0;
+    g_found_count = 0;
     pthread_mutex_unlock(&g_lock);
     return ENGINE_ERROR_SUCCESS;
 }
@@ -351,10 +356,7 @@ int NMW_StartSearchProjector(int32_t bUpdate)
     } else {
         char entry[ADDR_LEN];
         const char *p = setting();
-        while (*p) {
-            size_t len = strcspn(p, ",");
-            snprintf(entry, sizeof entry, "%.*s", (int)len, p);
-            p += len + (p[len] == ',');
+        while (next_entry(&p, entry)) {
             if (entry[0]) add_address(s, entry);
         }
     }

@@ -35,8 +35,6 @@ namespace Prism.Commands
 
         public bool CanExecute(object parameter) => true;
 
-        public void Execute(T parameter) => _execute(parameter);
-
         void ICommand.Execute(object parameter) => _execute(parameter is T t ? t : default(T));
     }
 }

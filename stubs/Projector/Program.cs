@@ -1,10 +1,10 @@
 // Stand-in for the network projector (a device) that ProjectorConectionManager / HttpConectionService upload to,
 // and that the EMP_NMANG_WRAP search stand-in asks for its name, panel size and signage flags (GET /standin/info).
 // Listens on 127.0.0.1 only; keeps its state in memory and the files it receives in the folder given.
-// mono Projector.exe [--port N] --folder DIR [--name NAME] [--user U] [--password P]
+// mono Projector.exe [--port N] --folder DIR [--password P]
 //                    [--power-off] [--write-protect] [--full] [--playback-off] [--signage-off]
 // Without --port a free port is taken. The first line printed is "listening on http://127.0.0.1:PORT/".
-// Without --user any user name is let in with the password (default: the program's default password).
+// Any user name is let in with the password (default: the program's default password).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,7 +24,7 @@ class Program
     const ulong StorageSize = 8UL << 30;
     static readonly string[][] Sources = { new[] { "HDMI1", "1" }, new[] { "Playlist", "2" } };
 
-    static string folder, name = "Projector", user, password = "admin";
+    static string folder, name = "Projector", password = "admin";
     static bool powerOff, writeProtect, full, playbackOff, signageOff;
     // 状態
     static string source = "HDMI1";
@@ -45,8 +45,6 @@ class Program
             {
                 case "--port": port = int.Parse(args[++i]); break;
                 case "--folder": folder = args[++i]; break;
-                case "--name": name = args[++i]; break;
-                case "--user": user = args[++i]; break;
                 case "--password": password = args[++i]; break;
                 case "--power-off": powerOff = true; break;
                 case "--write-protect": writeProtect = true; break;
@@ -225,7 +223,7 @@ class Program
         {
             f[m.Groups[1].Value] = m.Groups[2].Success ? m.Groups[2].Value : m.Groups[3].Value;
         }
-        if (!f.TryGetValue("username", out string u) || (user != null && u != user) || !f.TryGetValue("nonce", out string nonce)
+        if (!f.TryGetValue("username", out string u) || !f.TryGetValue("nonce", out string nonce)
             || !nonces.Contains(nonce) || !f.TryGetValue("uri", out string uri) || uri != req.RawUrl || !f.TryGetValue("response", out string response))
         {
             return false;

@@ -1,5 +1,5 @@
-// Stand-in for Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog (not served here): a folder picker
-// that hands on to the framework's System.Windows.Forms.FolderBrowserDialog.
+// Stand-in for Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog (not served here): a folder picker (the
+// program only picks folders) that hands on to the framework's System.Windows.Forms.FolderBrowserDialog.
 using System;
 using System.Windows;
 using System.Windows.Interop;
@@ -9,7 +9,6 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 {
     public enum CommonFileDialogResult
     {
-        None = 0,
         Ok = 1,
         Cancel = 2,
     }
@@ -33,8 +32,6 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
         private CommonFileDialogResult Show(Forms.IWin32Window owner)
         {
-            // The program only ever picks folders.
-            if (!IsFolderPicker) throw new NotSupportedException("Only IsFolderPicker = true is supported.");
             using (var dlg = new Forms.FolderBrowserDialog())
             {
                 dlg.Description = Title ?? "";

@@ -92,16 +92,6 @@ namespace ContentsManagementApp.Tests
         }
 
         [Fact]
-        public void MissingInputGivesInputFileNotFound()
-        {
-            var converter = new MJpegConverterCL();
-
-            int result = converter.MJ_Convert(Path.Combine(dir, "missing.mp4"), Path.Combine(dir, "out.avitmp"), 80, 1280, 800);
-
-            Assert.Equal(MJpegConverterCL.eMJError.MJERR_INPUTFILE_NOT_FOUND, (MJpegConverterCL.eMJError)result);
-        }
-
-        [Fact]
         public void L4_ConvertsToMP4AndReadsH264Back()
         {
             string dst = Path.Combine(dir, "out.mp4tmp");

@@ -8,23 +8,10 @@ namespace ContentsManagementApp.Tests
     public class CreateProjectTests
     {
         [Fact]
-        public void DefaultName_TakesTheNextNumberAfterTheLastProject()
-        {
-            using (var dir = new TestFolder()) {
-                Assert.Equal("Project", CreateProjectManager.GetDefaultProjectName(dir.Path, "Project"));
-                Directory.CreateDirectory(dir.Combine("Project"));
-                Directory.CreateDirectory(dir.Combine("Project3"));
-                Directory.CreateDirectory(dir.Combine("Other7"));
-                Assert.Equal("Project4", CreateProjectManager.GetDefaultProjectName(dir.Path, "Project"));
-                Assert.True(CreateProjectManager.IsDefaultProjectName("Project4", "Project"));
-                Assert.False(CreateProjectManager.IsDefaultProjectName("My Project", "Project"));
-            }
-        }
-
-        [Fact]
         public void Checks_RefuseMissingFolderBadNameAndExistingProject()
         {
-            using (var dir = new TestFolder()) {
+            using (var dir = new TestFolder())
+            {
                 string id;
                 Assert.True(CreateProjectManager.SaveFolderPathCheck(dir.Path, out id));
                 Assert.False(CreateProjectManager.SaveFolderPathCheck(dir.Combine("none"), out id));

@@ -10,7 +10,8 @@ namespace ContentsManagementApp.Tests
         [Fact]
         public void CreateLockedTempFolder_MakesFoldersAndLocksTheProject()
         {
-            using (var dir = new TestFolder()) {
+            using (var dir = new TestFolder())
+            {
                 var project = new ProjectFolderManager("Show", dir.Combine("Show"));
                 project.CreateLockedTempFolder();
 

@@ -12,7 +12,8 @@ namespace ContentsManagementApp.Tests
         [Fact]
         public void GroupRemoconAndPlayStyle_RoundTrip()
         {
-            using (var dir = new TestFolder()) {
+            using (var dir = new TestFolder())
+            {
                 new GroupXml(dir.Path).Export(new List<string> { "PJ-A", "PJ-B" });
                 Assert.Equal(new[] { "PJ-A", "PJ-B" }, new GroupXml(dir.Path).Import());
 
@@ -31,7 +32,8 @@ namespace ContentsManagementApp.Tests
         [Fact]
         public void MonthEventsAndCalendarList_RoundTripKeepsEventsAndLocks()
         {
-            using (var dir = new TestFolder()) {
+            using (var dir = new TestFolder())
+            {
                 var list = new ScheduleInfoList();
                 var day = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 10);
                 list.AddEvent(day, new EventInfo(9, 0, 9, 30, 1));
@@ -40,14 +42,16 @@ namespace ContentsManagementApp.Tests
                 list.AddEvent(day.AddMonths(1), new EventInfo(20, 0, 21, 0, 1));
 
                 new CalendarListsXml(dir.Path).Export(list);
-                foreach (var month in list) {
+                foreach (var month in list)
+                {
                     new MonthEventXml(dir.Path, month.Key).Export(month.Value);
                 }
 
                 var loader = new CalendarListsXml(dir.Path);
                 List<int> months = loader.Import();
                 var keys = new List<int>();
-                foreach (var month in list) {
+                foreach (var month in list)
+                {
                     keys.Add(month.Key);
                 }
                 Assert.Equal(keys, months);

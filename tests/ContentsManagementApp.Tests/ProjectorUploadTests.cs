@@ -21,7 +21,8 @@ namespace ContentsManagementApp.Tests
             public StandInProjector(TestFolder dir, params string[] options)
             {
                 string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Projector.exe");
-                var info = new ProcessStartInfo("mono", "\"" + exe + "\" --folder \"" + dir.Combine("pj") + "\" " + string.Join(" ", options)) {
+                var info = new ProcessStartInfo("mono", "\"" + exe + "\" --folder \"" + dir.Combine("pj") + "\" " + string.Join(" ", options))
+                {
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
                 };
@@ -46,7 +47,8 @@ namespace ContentsManagementApp.Tests
         public async Task ConnectionProjector_LogsInWithDigest()
         {
             using (var dir = new TestFolder())
-            using (var pj = new StandInProjector(dir)) {
+            using (var pj = new StandInProjector(dir))
+            {
                 var manager = new ProjectorConectionManager();
                 Assert.True(await manager.ConnectionProjector(Target(pj)));
             }
@@ -55,16 +57,20 @@ namespace ContentsManagementApp.Tests
         [Fact]
         public async Task Refusals_WrongPasswordPowerOffAndSignageOff()
         {
-            using (var dir = new TestFolder()) {
-                using (var pj = new StandInProjector(dir)) {
+            using (var dir = new TestFolder())
+            {
+                using (var pj = new StandInProjector(dir))
+                {
                     Assert.False(await new ProjectorConectionManager().ConnectionProjector(Target(pj, "wrong")));
                 }
-                using (var pj = new StandInProjector(dir, "--power-off")) {
+                using (var pj = new StandInProjector(dir, "--power-off"))
+                {
                     var ex = await Assert.ThrowsAsync<ProjectorConectionManager.ProjectorConnectionException>(
                         () => new ProjectorConectionManager().ConnectionProjector(Target(pj)));
                     Assert.Equal(ProjectorConectionManager.ConnectionExceptionStatus.PowerOFF, ex.connectionExceptionStatus);
                 }
-                using (var pj = new StandInProjector(dir, "--signage-off")) {
+                using (var pj = new StandInProjector(dir, "--signage-off"))
+                {
                     var ex = await Assert.ThrowsAsync<ProjectorConectionManager.ProjectorConnectionException>(
                         () => new ProjectorConectionManager().ConnectionProjector(Target(pj)));
                     Assert.Equal(ProjectorConectionManager.ConnectionExceptionStatus.SignageOFF, ex.connectionExceptionStatus);

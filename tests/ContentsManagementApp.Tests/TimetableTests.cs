@@ -108,14 +108,20 @@ namespace ContentsManagementApp.Tests
 
             list.CopyScheduleByWeekly(start, end, flags, week);
 
-            for (DateTime d = start; d <= end; d = d.AddDays(1)) {
+            for (DateTime d = start; d <= end; d = d.AddDays(1))
+            {
                 DayScheduleInfo info = list.Get(d);
-                if (d == lockedMonday) {
+                if (d == lockedMonday)
+                {
                     Assert.Equal("06:00", info[0].StartTimeStr);
-                } else if (d.DayOfWeek == DayOfWeek.Monday) {
+                }
+                else if (d.DayOfWeek == DayOfWeek.Monday)
+                {
                     Assert.Equal(1, info.Count);
                     Assert.Equal(3, info[0].PlaylistId);
-                } else {
+                }
+                else
+                {
                     Assert.Null(info);
                 }
             }

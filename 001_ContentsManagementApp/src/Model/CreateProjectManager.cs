@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Microsoft.WindowsAPICodePack.Dialogs;
 
 namespace ContentsManagementApp.Model
 {
@@ -17,7 +16,8 @@ namespace ContentsManagementApp.Model
         public static string LoadDefaultProjectFolderPath()
         {
             string folder = AppConfigDataManager.GetInstance().configData.newProjectFolder;
-            if (!string.IsNullOrEmpty(folder) && Directory.Exists(folder)) {
+            if (!string.IsNullOrEmpty(folder) && Directory.Exists(folder))
+            {
                 return folder;
             }
             return Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
@@ -28,7 +28,8 @@ namespace ContentsManagementApp.Model
         /// </summary>
         public static string GetDefaultProjectName(string folder, string baseName)
         {
-            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder)) {
+            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
+            {
                 return baseName;
             }
             var pattern = new Regex("^" + Regex.Escape(baseName) + "([0-9]*)$", RegexOptions.IgnoreCase);
@@ -37,7 +38,8 @@ namespace ContentsManagementApp.Model
                 .Where(m => m.Success)
                 .Select(m => m.Groups[1].Value.Length == 0 ? 0 : (int.TryParse(m.Groups[1].Value, out int n) ? n : 0))
                 .ToList();
-            if (numbers.Count == 0) {
+            if (numbers.Count == 0)
+            {
                 return baseName;
             }
             return baseName + (numbers.Max() + 1);
@@ -56,7 +58,8 @@ namespace ContentsManagementApp.Model
         /// </summary>
         public static bool SaveFolderPathCheck(string folder, out string idMessage)
         {
-            if (string.IsNullOrEmpty(folder) || !FilePathUtil.CheckPathStringInvalidChars(folder) || !Directory.Exists(folder)) {
+            if (string.IsNullOrEmpty(folder) || !FilePathUtil.CheckPathStringInvalidChars(folder) || !Directory.Exists(folder))
+            {
                 idMessage = "COMMON_ERROR_MESSAGE_TARGET_FOLDER_NOT_FOUND";
                 return false;
             }
@@ -70,7 +73,8 @@ namespace ContentsManagementApp.Model
         public static bool ProjectNameCheck(string name, out string idMessage)
         {
             if (string.IsNullOrWhiteSpace(name) || !FilePathUtil.CheckNameStringInvalidChars(name)
-                || FilePathUtil.RenameStringDotCharsHeadAndTail(name) != name) {
+                || FilePathUtil.RenameStringDotCharsHeadAndTail(name) != name)
+            {
                 idMessage = "CREATE_PROJECT_ERROR_MESSAGE_BODY_NAME_INVALID";
                 return false;
             }
@@ -84,11 +88,13 @@ namespace ContentsManagementApp.Model
         public static bool ProjectPathCheck(string folder, string name, out string idMessage)
         {
             string path = Path.Combine(folder, name);
-            if (!FilePathUtil.CheckFilePathLength(path)) {
+            if (!FilePathUtil.CheckFilePathLength(path))
+            {
                 idMessage = "CREATE_PROJECT_ERROR_MESSAGE_BODY_PATH_OVER_LENGTH";
                 return false;
             }
-            if (Directory.Exists(path) || File.Exists(path)) {
+            if (Directory.Exists(path) || File.Exists(path))
+            {
                 idMessage = "CREATE_PROJECT_ERROR_MESSAGE_BODY_PROJECT_EXISTS";
                 return false;
             }
@@ -101,17 +107,10 @@ namespace ContentsManagementApp.Model
         /// </summary>
         public static void FolderPathDialog(ref string selectedPath)
         {
-            var dlg = new CommonOpenFileDialog();
-            dlg.IsFolderPicker = true;
-            dlg.Title = App.LoadString("COMMON_SELECT_FOLDER_DIALOG_TITLE");
-            dlg.InitialDirectory = Directory.Exists(selectedPath) ? selectedPath : null;
-            try {
-                App.IncDialogCount();
-                if (dlg.ShowDialog() == CommonFileDialogResult.Ok) {
-                    selectedPath = dlg.FileName;
-                }
-            } finally {
-                App.DecDialogCount();
+            var dlg = new OpenFolderDialogService();
+            if (dlg.ShowDialog(selectedPath))
+            {
+                selectedPath = dlg.SelectedFolder;
             }
         }
     }

@@ -20,7 +20,8 @@ namespace ContentsManagementApp.Model
             var dlg = new OpenFileDialog();
             dlg.Filter = "Image files|*.jpg;*.jpeg;*.jpe;*.png;*.bmp;*.gif|All files|*.*";
             dlg.InitialDirectory = Directory.Exists(InitialDirectory) ? InitialDirectory : null;
-            if (dlg.ShowDialog(App.Current?.MainWindow) != true) {
+            if (dlg.ShowDialog(App.Current?.MainWindow) != true)
+            {
                 return false;
             }
             FileName = dlg.FileName;

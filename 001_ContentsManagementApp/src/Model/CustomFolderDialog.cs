@@ -21,7 +21,8 @@ namespace ContentsManagementApp.Model
             dlg.IsFolderPicker = true;
             dlg.Title = App.LoadString(category == MediaInfo.Category.Picture ? "PLAYLIST_CONTENT_PICTURE" : "PLAYLIST_CONTENT_VIDEO");
             dlg.InitialDirectory = Directory.Exists(InitialDirectory) ? InitialDirectory : null;
-            if (dlg.ShowDialog() != CommonFileDialogResult.Ok) {
+            if (dlg.ShowDialog() != CommonFileDialogResult.Ok)
+            {
                 return false;
             }
             FileName = dlg.FileName;

@@ -15,7 +15,8 @@ namespace ContentsManagementApp.Model
         /// </summary>
         public static void AddRange<T>(this ObservableCollection<T> collection, IEnumerable<T> items)
         {
-            foreach (T item in items) {
+            foreach (T item in items)
+            {
                 collection.Add(item);
             }
         }
@@ -25,9 +26,12 @@ namespace ContentsManagementApp.Model
         /// </summary>
         public static void InvokeFunc(this Dispatcher dispatcher, Action action)
         {
-            if (dispatcher.CheckAccess()) {
+            if (dispatcher.CheckAccess())
+            {
                 action();
-            } else {
+            }
+            else
+            {
                 dispatcher.Invoke(action, DispatcherPriority.Normal);
             }
         }

@@ -29,7 +29,8 @@ namespace ContentsManagementApp.Model
         {
             get
             {
-                if (totalLength > 0) {
+                if (totalLength > 0)
+                {
                     return (double)CopiedLength / totalLength;
                 }
                 return totalCount > 0 ? (double)copiedCount / totalCount : 0.0;
@@ -61,15 +62,21 @@ namespace ContentsManagementApp.Model
             CopiedLength = 0;
             var buffer = new byte[BUFFER_SIZE];
 
-            foreach (CopyFileItem item in list) {
-                if (isCancel) {
+            foreach (CopyFileItem item in list)
+            {
+                if (isCancel)
+                {
                     return;
                 }
-                if (File.Exists(item.SrcPath) && (overwrite || !File.Exists(item.DstPath))) {
-                    if (!CopyFile(item, buffer)) {
+                if (File.Exists(item.SrcPath) && (overwrite || !File.Exists(item.DstPath)))
+                {
+                    if (!CopyFile(item, buffer))
+                    {
                         return;
                     }
-                } else {
+                }
+                else
+                {
                     CopiedLength += item.Length;
                 }
                 copiedCount++;
@@ -80,22 +87,27 @@ namespace ContentsManagementApp.Model
         private bool CopyFile(CopyFileItem item, byte[] buffer)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(item.DstPath));
-            if (File.Exists(item.DstPath)) {
+            if (File.Exists(item.DstPath))
+            {
                 File.SetAttributes(item.DstPath, FileAttributes.Normal);
             }
             long start = CopiedLength;
             using (var src = new FileStream(item.SrcPath, FileMode.Open, FileAccess.Read, FileShare.Read))
-            using (var dst = new FileStream(item.DstPath, FileMode.Create, FileAccess.Write)) {
+            using (var dst = new FileStream(item.DstPath, FileMode.Create, FileAccess.Write))
+            {
                 long size = src.Length;
                 long done = 0;
                 int read;
-                while ((read = src.Read(buffer, 0, buffer.Length)) > 0) {
-                    if (isCancel) {
+                while ((read = src.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    if (isCancel)
+                    {
                         return false;
                     }
                     dst.Write(buffer, 0, read);
                     done += read;
-                    if (done < size) {
+                    if (done < size)
+                    {
                         CopiedLength = start + item.Length * done / size;
                         ProgressChanged?.Invoke(this, EventArgs.Empty);
                     }

@@ -25,10 +25,13 @@ namespace ContentsManagementApp.Model
         /// <returns>成功なら 0、失敗なら -1</returns>
         public static int CreateDirectory(string folder)
         {
-            try {
+            try
+            {
                 Directory.CreateDirectory(folder);
                 return 0;
-            } catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException || ex is NotSupportedException) {
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException || ex is NotSupportedException)
+            {
                 return -1;
             }
         }
@@ -48,12 +51,16 @@ namespace ContentsManagementApp.Model
         /// <param name="throwOnError">削除に失敗したとき例外を投げるなら true</param>
         public static void SafeDeleteFile(string path, bool throwOnError)
         {
-            try {
-                if (File.Exists(path)) {
+            try
+            {
+                if (File.Exists(path))
+                {
                     File.SetAttributes(path, FileAttributes.Normal);
                     File.Delete(path);
                 }
-            } catch (Exception) when (!throwOnError) {
+            }
+            catch (Exception) when (!throwOnError)
+            {
             }
         }
 
@@ -62,10 +69,12 @@ namespace ContentsManagementApp.Model
         /// </summary>
         public static void SafeDeleteFiles(string folder, string pattern)
         {
-            if (!Directory.Exists(folder)) {
+            if (!Directory.Exists(folder))
+            {
                 return;
             }
-            foreach (string file in Directory.GetFiles(folder, pattern)) {
+            foreach (string file in Directory.GetFiles(folder, pattern))
+            {
                 SafeDeleteFile(file, false);
             }
         }
@@ -75,27 +84,30 @@ namespace ContentsManagementApp.Model
         /// </summary>
         public static void SafeDeleteFolder(string folder)
         {
-            try {
-                if (Directory.Exists(folder)) {
-                    foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories)) {
+            try
+            {
+                if (Directory.Exists(folder))
+                {
+                    foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
+                    {
                         File.SetAttributes(file, FileAttributes.Normal);
                     }
                     Directory.Delete(folder, true);
                 }
-            } catch (Exception) {
+            }
+            catch (Exception)
+            {
             }
         }
 
         /// <summary>
-        /// ファイルを移動する（移動先フォルダがなければ作る）
+        /// ファイルを移動する（移動先フォルダがなければ作り、あるファイルは置き換える）
         /// </summary>
         public static void MoveFile(string srcPath, string dstPath, bool overwrite)
         {
             CreateFolder(Path.GetDirectoryName(dstPath));
-            if (File.Exists(dstPath)) {
-                if (!overwrite) {
-                    throw new IOException("The destination file exists: " + dstPath);
-                }
+            if (File.Exists(dstPath))
+            {
                 SafeDeleteFile(dstPath, true);
             }
             File.Move(srcPath, dstPath);

@@ -54,9 +54,30 @@ namespace ContentsManagementApp.Model
                 }
             }
 
-            if (!Clip(image, ref xOrg, ref yOrg, ref width, ref height))
+            if (yOrg < 0)
+            {
+                height += yOrg;
+                yOrg = 0;
+            }
+            if (xOrg < 0)
+            {
+                width += xOrg;
+                xOrg = 0;
+            }
+
+            int iw = image.PixelWidth;
+            int ih = image.PixelHeight;
+            if (width <= 0 || height <= 0 || xOrg >= iw || yOrg >= ih)
             {
                 return;
+            }
+            if (xOrg + width > iw)
+            {
+                width = iw - xOrg;
+            }
+            if (yOrg + height > ih)
+            {
+                height = ih - yOrg;
             }
             int stride = image.BackBufferStride;
             // BackBuffer はメモリの先頭アドレスを指している
@@ -97,10 +118,24 @@ namespace ContentsManagementApp.Model
 
             // 左・上で切り取った分だけグレー画像の読み出し位置もずらす
             int srcOfs = -Math.Min(yOrg, 0) * grayStride - Math.Min(xOrg, 0);
-            if (!Clip(image, ref xOrg, ref yOrg, ref width, ref height))
+            if (yOrg < 0)
+            {
+                height += yOrg;
+                yOrg = 0;
+            }
+            if (xOrg < 0)
+            {
+                width += xOrg;
+                xOrg = 0;
+            }
+            int iw = image.PixelWidth;
+            int ih = image.PixelHeight;
+            if (width <= 0 || height <= 0 || xOrg >= iw || yOrg >= ih)
             {
                 return;
             }
+            width = Math.Min(width, iw - xOrg);
+            height = Math.Min(height, ih - yOrg);
             int stride = image.BackBufferStride;
             int[] line = new int[width];
             IntPtr backBuffer = image.BackBuffer + yOrg * stride + xOrg * 4;
@@ -116,40 +151,6 @@ namespace ContentsManagementApp.Model
                 backBuffer += stride;
             }
             image.AddDirtyRect(new Int32Rect(xOrg, yOrg, width, height));
-        }
-
-        /// <summary>
-        /// 描画範囲を画像の内側に切り詰める
-        /// </summary>
-        /// <returns>描く部分が残れば true</returns>
-        private static bool Clip(WriteableBitmap image, ref int xOrg, ref int yOrg, ref int width, ref int height)
-        {
-            if (yOrg < 0)
-            {
-                height += yOrg;
-                yOrg = 0;
-            }
-            if (xOrg < 0)
-            {
-                width += xOrg;
-                xOrg = 0;
-            }
-
-            int iw = image.PixelWidth;
-            int ih = image.PixelHeight;
-            if (width <= 0 || height <= 0 || xOrg >= iw || yOrg >= ih)
-            {
-                return false;
-            }
-            if (xOrg + width > iw)
-            {
-                width = iw - xOrg;
-            }
-            if (yOrg + height > ih)
-            {
-                height = ih - yOrg;
-            }
-            return true;
         }
     }
 }

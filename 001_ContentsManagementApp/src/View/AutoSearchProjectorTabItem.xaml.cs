@@ -24,7 +24,7 @@ namespace ContentsManagementApp.View
             row.IsSelected = true;
 
             var row_item = row.DataContext as NetworkProjectorInfo;
-            if (row_item == null || !row_item.IsSelectEnable)
+            if (!row_item.IsSelectEnable)
             {
                 // 選択不可の場合はなにもしない
                 return;

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 
-// for debug
-
 namespace ContentsManagementApp.View
 {
 	public partial class CopyEventDialog : EventDialogBase

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Media;
 
-// for debug
-
 namespace ContentsManagementApp.View
 {
 	public partial class CopyProjectDialog : Window

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
 
-
 namespace ContentsManagementApp.View
 {
     /// <summary>
