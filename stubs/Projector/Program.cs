@@ -1,6 +1,7 @@
 // Stand-in for the network projector (a device) that ProjectorConectionManager / HttpConectionService upload to,
 // and that the EMP_NMANG_WRAP search stand-in asks for its name, panel size and signage flags (GET /standin/info).
-// Listens on 127.0.0.1 only; keeps its state in memory and the files it receives in the folder given.
+// Listens on 127.0.0.1 only; keeps its source, timetable switch and media list in memory and the files it receives
+// in the folder given; playlist, remote-control and config requests are checked and answered, not kept.
 // mono Projector.exe [--port N] --folder DIR [--password P]
 //                    [--power-off] [--write-protect] [--full] [--playback-off] [--signage-off]
 // Without --port a free port is taken. The first line printed is "listening on http://127.0.0.1:PORT/".
@@ -29,10 +30,6 @@ class Program
     // 状態
     static string source = "HDMI1";
     static bool timetableEnabled = true;
-    static int? currentPlaylist;
-    static JToken config;
-    static readonly Dictionary<int, JToken> playlists = new Dictionary<int, JToken>();
-    static readonly Dictionary<int, int> remocon = new Dictionary<int, int>();
     static readonly SortedDictionary<int, JObject> medias = new SortedDictionary<int, JObject>();
     static readonly HashSet<string> nonces = new HashSet<string>();
 
@@ -151,13 +148,13 @@ class Program
             case "PUT timetable": timetableEnabled = (bool)Body(ctx)["enabled"]; Json(ctx, new JObject { ["enabled"] = timetableEnabled }); return;
             case "DELETE timetable/all": ClearFolder("timetable"); Reply(ctx, 204); return;
             case "POST timetable": SaveFile(ctx, "timetable", query); return;
-            case "PUT playlists/current": currentPlaylist = (int?)Body(ctx)["playlistId"]; Reply(ctx, 200); return;
-            case "DELETE playlists/all": playlists.Clear(); currentPlaylist = null; Reply(ctx, 204); return;
-            case "PUT remocon/all": remocon.Clear(); Reply(ctx, 200); return;
+            case "PUT playlists/current": Body(ctx); Reply(ctx, 200); return;
+            case "DELETE playlists/all": Reply(ctx, 204); return;
+            case "PUT remocon/all": Reply(ctx, 200); return;
             case "DELETE filters/shapes/all": ClearFolder("filters"); Reply(ctx, 204); return;
             case "POST filters/shapes": SaveFile(ctx, "filters", query); return;
             case "POST filters/shapes/thumbnail": SaveFile(ctx, "filters", query); return;
-            case "PUT config": config = Body(ctx); Reply(ctx, 200); return;
+            case "PUT config": Body(ctx); Reply(ctx, 200); return;
             case "POST config/group": SaveFile(ctx, "config", query); return;
             case "PUT config/reload": Body(ctx); Reply(ctx, 200); return;
             case "GET medias":
@@ -195,17 +192,11 @@ class Program
         }
         else if ((m = Regex.Match(route, @"^POST playlists/(\d+)$")).Success)
         {
-            var data = Body(ctx);
-            if (data["playlist"] == null) { Reply(ctx, 400); return; }
-            playlists[int.Parse(m.Groups[1].Value)] = data;
-            Reply(ctx, 200);
+            Reply(ctx, Body(ctx)["playlist"] == null ? 400 : 200);
         }
         else if ((m = Regex.Match(route, @"^PUT remocon/(\d+)$")).Success)
         {
-            int? playlistId = (int?)Body(ctx)["playlistId"];
-            if (playlistId == null) { Reply(ctx, 400); return; }
-            remocon[int.Parse(m.Groups[1].Value)] = playlistId.Value;
-            Reply(ctx, 200);
+            Reply(ctx, Body(ctx)["playlistId"] == null ? 400 : 200);
         }
         else
         {
