@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using Xunit;
+
+// Mono がテストクラスを同時に始めるとクラッシュする（SIGSEGV）ので、テストクラスを順に走らせる
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ContentsManagementApp.Tests
 {
