@@ -36,7 +36,7 @@ namespace ContentsManagementApp
             base.OnStartup(e);
 
             var splash = new ContentsManagementSplashScreen();
-            splash.splashScreen_VersionLabel.Content = string.Format(LoadString("APP_VERSION_LABEL"), Assembly.GetExecutingAssembly().GetName().Version.ToString(3));
+            splash.splashScreen_VersionLabel.Content = string.Format(LoadString("APP_VERSION_LABEL"), Assembly.GetExecutingAssembly().GetName().Version);
             splash.splashScreen_InitializingLabel.Content = LoadString("APP_INITIALIZING");
             splash.splashScreen_CopyrightLabel.Content = LoadString("APP_COPYRIGHT");
             splash.Show();
@@ -60,7 +60,7 @@ namespace ContentsManagementApp
         }
 
         /// <summary>
-        /// 文字列IDからメッセージ本文を作る。param は本文に {0} があれば埋め込み、なければ改行して付ける
+        /// 文字列IDからメッセージ本文を作る。param は改行して付ける
         /// </summary>
         private static string MakeMessage(string msgKey, string param)
         {
@@ -69,7 +69,7 @@ namespace ContentsManagementApp
             {
                 return text;
             }
-            return text.Contains("{0}") ? string.Format(text, param) : text + Environment.NewLine + param;
+            return text + Environment.NewLine + param;
         }
 
         private static MessageBoxResult ShowBox(string msgKey, string captionKey, string param, MessageBoxButton button, MessageBoxImage image, MessageBoxResult defaultResult = MessageBoxResult.None)

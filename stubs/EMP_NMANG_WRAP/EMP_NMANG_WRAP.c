@@ -10,7 +10,6 @@
  * A host without a port takes the port the list names for that host, else 80. A projector is reported
  * as "host:port" ("host" for port 80), which is the address the program then connects to.
  */
-#include <arpa/inet.h>
 #include <errno.h>
 #include <fcntl.h>
 #include <netdb.h>
@@ -72,8 +71,6 @@ static int g_mutex_fd = -1;
 static SEARCH *g_running;
 static int g_target_count;
 static char g_target[MAX_ADDR][ADDR_LEN];
-static int g_found_count;
-static char g_found[MAX_ADDR][ADDR_LEN]; /* address of projector ID index+1 */
 
 /* UTF-16 address to ASCII; 0 when it is not ASCII or too long */
 static int to_ascii(const uint16_t *s, char *out, size_t size)
@@ -162,7 +159,7 @@ static int remaining_ms(const struct timespec *end)
     return ms > 0 ? (int)ms : 0;
 }
 
-/* GET /standin/info from host:port; fills info (name, panel, signage flags, unique info). 1 when it answered. */
+/* GET /standin/info from host:port; fills info (name, panel, signage flags). 1 when it answered. */
 static int ask_projector(const char *host, int port, PROJECTOR_INFO *info)
 {
     struct addrinfo hints = {0}, *res = NULL;
@@ -200,7 +197,6 @@ static int ask_projector(const char *host, int port, PROJECTOR_INFO *info)
     }
     if (ok) {
         char *body = strstr(reply, "\r\n\r\n"), *line, *save = NULL;
-        struct in_addr ip = ((struct sockaddr_in *)res->ai_addr)->sin_addr;
         ok = body != NULL;
         for (line = body ? strtok_r(body + 4, "\r\n", &save) : NULL; line; line = strtok_r(NULL, "\r\n", &save)) {
             if (strncmp(line, "name=", 5) == 0) utf8_to_utf16(line + 5, info->szPjName, 1024);
@@ -209,10 +205,6 @@ static int ask_projector(const char *host, int port, PROJECTOR_INFO *info)
             else if (strncmp(line, "signageSupported=", 17) == 0) info->isSignageSupported = atoi(line + 17) != 0;
             else if (strncmp(line, "signageMode=", 12) == 0) info->isSignageModeOn = atoi(line + 12) != 0;
         }
-        /* 固有情報: IPv4アドレスとポート */
-        memcpy(info->pucUniqInfo, &ip, 4);
-        info->pucUniqInfo[4] = (uint8_t)(port >> 8);
-        info->pucUniqInfo[5] = (uint8_t)port;
     }
     freeaddrinfo(res);
     return ok;
@@ -233,17 +225,12 @@ static void *search_thread(void *arg)
     SEARCH *s = arg;
     for (int i = 0; i < s->count && !__atomic_load_n(&s->cancel, __ATOMIC_SEQ_CST); i++) {
         char host[HOST_LEN], reported[ADDR_LEN];
-        int port, id = 0;
+        int port;
         PROJECTOR_INFO *info = calloc(1, sizeof *info);
         split(s->addr[i], host, sizeof host, &port);
         if (info && ask_projector(host, port, info)) {
             if (port == DEFAULT_PORT) snprintf(reported, sizeof reported, "%s", host);
             else snprintf(reported, sizeof reported, "%s:%d", host, port);
-            pthread_mutex_lock(&g_lock);
-            while (id < g_found_count && strcmp(g_found[id], reported) != 0) id++;
-            if (id == g_found_count && g_found_count < MAX_ADDR) snprintf(g_found[g_found_count++], ADDR_LEN, "%s", reported);
-            pthread_mutex_unlock(&g_lock);
-            info->nProjectorID = id + 1;
             utf8_to_utf16(reported, info->szIPAddr, 1024);
             info->nStatus = PROJ_STATUS_NOUSE;
             if (!__atomic_load_n(&s->cancel, __ATOMIC_SEQ_CST)) call(CMD_SEARCH_CALLBACK_PRJ_INFO, info);
@@ -326,13 +313,10 @@ int NMW_DeleteSearchProjector(int32_t bAll, const uint16_t *strName, const uint1
     return ENGINE_ERROR_SUCCESS;
 }
 
-/* The program always deletes all the projectors found so far (-1) */
+/* Found projectors are reported, not kept, so there is nothing to delete */
 int NMW_DeleteProjectorInfo(int nProjectorID)
 {
     (void)nProjectorID;
-    pthread_mutex_lock(&g_lock);
-    g_found_count = 0;
-    pthread_mutex_unlock(&g_lock);
     return ENGINE_ERROR_SUCCESS;
 }
 

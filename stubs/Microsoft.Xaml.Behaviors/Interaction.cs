@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://schemas.microsoft.com/xaml/behaviors", "Microsoft.Xaml.Behaviors")]
-[assembly: XmlnsPrefix("http://schemas.microsoft.com/xaml/behaviors", "i")]
 
 namespace Microsoft.Xaml.Behaviors
 {
@@ -70,7 +69,7 @@ namespace Microsoft.Xaml.Behaviors
         protected override Freezable CreateInstanceCore() => new BehaviorCollection();
     }
 
-    public sealed class TriggerCollection : AttachableCollection<TriggerBase>
+    public sealed class TriggerCollection : AttachableCollection<EventTrigger>
     {
         protected override Freezable CreateInstanceCore() => new TriggerCollection();
     }

@@ -1,7 +1,7 @@
 // Stand-in for the network projector (a device) that ProjectorConectionManager / HttpConectionService upload to,
 // and that the EMP_NMANG_WRAP search stand-in asks for its name, panel size and signage flags (GET /standin/info).
-// Listens on 127.0.0.1 only; keeps its source, timetable switch and media list in memory and the files it receives
-// in the folder given; playlist, remote-control and config requests are checked and answered, not kept.
+// Listens on 127.0.0.1 only; keeps its timetable switch and media list in memory and the files it receives in the
+// folder given; source, playlist, remote-control and config requests are checked and answered, not kept.
 // mono Projector.exe [--port N] --folder DIR [--password P]
 //                    [--power-off] [--write-protect] [--full] [--playback-off] [--signage-off]
 // Without --port a free port is taken. The first line printed is "listening on http://127.0.0.1:PORT/".
@@ -28,7 +28,6 @@ class Program
     static string folder, name = "Projector", password = "admin";
     static bool powerOff, writeProtect, full, playbackOff, signageOff;
     // 状態
-    static string source = "HDMI1";
     static bool timetableEnabled = true;
     static readonly SortedDictionary<int, JObject> medias = new SortedDictionary<int, JObject>();
     static readonly HashSet<string> nonces = new HashSet<string>();
@@ -121,7 +120,7 @@ class Program
         switch (route)
         {
             case "GET pj":
-                Json(ctx, new JObject { ["power"] = powerOff ? "OFF" : "ON", ["source"] = source, ["name"] = name });
+                Json(ctx, new JObject { ["power"] = powerOff ? "OFF" : "ON" });
                 return;
             case "GET storage-ex":
                 ulong used = (ulong)new DirectoryInfo(folder).GetFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
@@ -140,9 +139,7 @@ class Program
                 return;
             case "PUT pj/source":
                 string newSource = (string)Body(ctx)["source"];
-                if (!Sources.Any(s => s[0] == newSource)) { Reply(ctx, 400); return; }
-                source = newSource;
-                Json(ctx, new JObject { ["source"] = source });
+                Reply(ctx, Sources.Any(s => s[0] == newSource) ? 200 : 400);
                 return;
             case "GET timetable": Json(ctx, new JObject { ["enabled"] = timetableEnabled }); return;
             case "PUT timetable": timetableEnabled = (bool)Body(ctx)["enabled"]; Json(ctx, new JObject { ["enabled"] = timetableEnabled }); return;
@@ -165,7 +162,7 @@ class Program
                     int id = int.Parse(query["id"]);
                     string file = SaveFile(ctx, "medias", query);
                     if (file == null) return;
-                    medias[id] = new JObject { ["mediaId"] = id, ["filePath"] = "medias/" + file, ["originalName"] = query["orgname"] };
+                    medias[id] = new JObject { ["mediaId"] = id, ["filePath"] = "medias/" + file };
                     return;
                 }
             case "POST medias/thumbnail":
@@ -175,7 +172,6 @@ class Program
                     string file = SaveFile(ctx, "medias", query);
                     if (file == null) return;
                     medias[id]["thumbnailPath"] = "medias/" + file;
-                    medias[id]["playTime"] = int.Parse(query["playtime"]);
                     return;
                 }
         }
@@ -204,7 +200,7 @@ class Program
         }
     }
 
-    /// <summary>HTTP digest (RFC 2617, MD5; qop="auth" or none) against the nonces this server gave out.</summary>
+    /// <summary>HTTP digest (RFC 2617, MD5, qop="auth") against the nonces this server gave out.</summary>
     static bool Authorized(HttpListenerRequest req)
     {
         string header = req.Headers["Authorization"];
@@ -221,10 +217,7 @@ class Program
         }
         string ha1 = Md5(u + ":" + Realm + ":" + password);
         string ha2 = Md5(req.HttpMethod + ":" + uri);
-        string expected = f.TryGetValue("qop", out string qop)
-            ? Md5(ha1 + ":" + nonce + ":" + f["nc"] + ":" + f["cnonce"] + ":" + qop + ":" + ha2)
-            : Md5(ha1 + ":" + nonce + ":" + ha2);
-        return expected == response;
+        return Md5(ha1 + ":" + nonce + ":" + f["nc"] + ":" + f["cnonce"] + ":" + f["qop"] + ":" + ha2) == response;
     }
 
     static string Md5(string text)

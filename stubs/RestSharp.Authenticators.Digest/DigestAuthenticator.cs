@@ -29,7 +29,7 @@ namespace RestSharp.Authenticators.Digest
         {
             Uri uri = client.BuildUri(request);
             string method = request.Method.ToString();
-            var challenge = GetChallenge(client, uri, method);
+            var challenge = GetChallenge(uri, method);
             if (challenge == null)
             {
                 return;
@@ -59,16 +59,12 @@ namespace RestSharp.Authenticators.Digest
         }
 
         /// <summary>Sends the body-less request and returns the digest challenge's fields, or null when there is none.</summary>
-        private static Dictionary<string, string> GetChallenge(IRestClient client, Uri uri, string method)
+        private static Dictionary<string, string> GetChallenge(Uri uri, string method)
         {
             var probe = (HttpWebRequest)WebRequest.Create(uri);
             probe.Method = method;
             probe.AllowAutoRedirect = false;
-            if (client.Timeout > 0)
-            {
-                probe.Timeout = client.Timeout;
-            }
-            if (method != "GET" && method != "HEAD")
+            if (method != "GET")
             {
                 probe.ContentLength = 0;
             }

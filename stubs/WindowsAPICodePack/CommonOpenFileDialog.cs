@@ -27,14 +27,13 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
         public CommonFileDialogResult ShowDialog() => Show(null);
 
-        public CommonFileDialogResult ShowDialog(Window owner) =>
-            Show(owner == null ? null : new OwnerHandle(new WindowInteropHelper(owner).Handle));
+        public CommonFileDialogResult ShowDialog(Window owner) => Show(new OwnerHandle(new WindowInteropHelper(owner).Handle));
 
         private CommonFileDialogResult Show(Forms.IWin32Window owner)
         {
             using (var dlg = new Forms.FolderBrowserDialog())
             {
-                dlg.Description = Title ?? "";
+                dlg.Description = Title;
                 if (!string.IsNullOrEmpty(InitialDirectory)) dlg.SelectedPath = InitialDirectory;
                 if (dlg.ShowDialog(owner) != Forms.DialogResult.OK) return CommonFileDialogResult.Cancel;
                 FileName = dlg.SelectedPath;

@@ -13,16 +13,11 @@ namespace ContentsManagementApp.Tests
     /// </summary>
     public class ConverterLibraryTests : IDisposable
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "ConverterLibraryTests_" + Guid.NewGuid().ToString("N"));
-
-        public ConverterLibraryTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
+        private readonly TestFolder dir = new TestFolder();
 
         public void Dispose()
         {
-            Directory.Delete(dir, true);
+            dir.Dispose();
         }
 
         private void Ffmpeg(string arguments)
@@ -38,13 +33,13 @@ namespace ContentsManagementApp.Tests
         /// <summary>H.264 + AAC test pattern with a tone, 2 s; repeated by stream copy for a longer one.</summary>
         private string MakeMovie(string size, int repeat = 1)
         {
-            string clip = Path.Combine(dir, "clip.mp4");
+            string clip = dir.Combine("clip.mp4");
             Ffmpeg(string.Format("-f lavfi -i testsrc=size={0}:rate=30 -f lavfi -i sine=sample_rate=44100 -t 2 -c:v libx264 -preset ultrafast -pix_fmt yuv420p -c:a aac \"{1}\"", size, clip));
             if (repeat == 1)
             {
                 return clip;
             }
-            string movie = Path.Combine(dir, "movie.mp4");
+            string movie = dir.Combine("movie.mp4");
             Ffmpeg(string.Format("-stream_loop {0} -i \"{1}\" -c copy \"{2}\"", repeat - 1, clip, movie));
             return movie;
         }
@@ -52,7 +47,7 @@ namespace ContentsManagementApp.Tests
         [Fact]
         public void L1_ConvertsToMJpegAviWithinTheMaximumSize()
         {
-            string dst = Path.Combine(dir, "out.avitmp");
+            string dst = dir.Combine("out.avitmp");
             var converter = new MJpegConverterCL();
 
             Assert.Equal(0, converter.MJ_Convert(MakeMovie("1920x1080"), dst, 90, 1280, 800));
@@ -71,7 +66,7 @@ namespace ContentsManagementApp.Tests
         public async Task L2_StopEndsARunningConversionWithS_OK()
         {
             string src = MakeMovie("1280x720", 100);
-            string dst = Path.Combine(dir, "out.avitmp");
+            string dst = dir.Combine("out.avitmp");
             var converter = new MJpegConverterCL();
             Task<int> convert = Task.Run(() => converter.MJ_Convert(src, dst, 60, 1280, 800));
 
@@ -94,7 +89,7 @@ namespace ContentsManagementApp.Tests
         [Fact]
         public void L4_ConvertsToMP4AndReadsH264Back()
         {
-            string dst = Path.Combine(dir, "out.mp4tmp");
+            string dst = dir.Combine("out.mp4tmp");
             var converter = new MP4ConverterCL();
             var param = new MP4ConverterCL.MP4Param
             {

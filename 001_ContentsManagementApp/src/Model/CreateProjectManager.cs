@@ -36,7 +36,7 @@ namespace ContentsManagementApp.Model
             var numbers = Directory.GetFileSystemEntries(folder)
                 .Select(x => pattern.Match(Path.GetFileName(x)))
                 .Where(m => m.Success)
-                .Select(m => m.Groups[1].Value.Length == 0 ? 0 : (int.TryParse(m.Groups[1].Value, out int n) ? n : 0))
+                .Select(m => int.TryParse(m.Groups[1].Value, out int n) ? n : 0)
                 .ToList();
             if (numbers.Count == 0)
             {

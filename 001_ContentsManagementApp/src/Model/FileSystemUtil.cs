@@ -106,10 +106,7 @@ namespace ContentsManagementApp.Model
         public static void MoveFile(string srcPath, string dstPath, bool overwrite)
         {
             CreateFolder(Path.GetDirectoryName(dstPath));
-            if (File.Exists(dstPath))
-            {
-                SafeDeleteFile(dstPath, true);
-            }
+            SafeDeleteFile(dstPath, true);
             File.Move(srcPath, dstPath);
         }
 

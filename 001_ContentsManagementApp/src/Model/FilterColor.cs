@@ -10,7 +10,8 @@ namespace ContentsManagementApp.Model
         /// <summary>
         /// 色の一覧（毎回同じインスタンスを返す）
         /// </summary>
-        public static FilterColor[] Table { get; } = {
+        public static FilterColor[] Table { get; } =
+        {
             new FilterColor(ColorID.off, Colors.White),
             new FilterColor(ColorID.warmWhite, Color.FromRgb(0xFF, 0xE0, 0xB0)),
             new FilterColor(ColorID.coolWhite, Color.FromRgb(0xD0, 0xE8, 0xFF)),
