@@ -6,7 +6,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 
-EXPORT int ConvertFunc(void *h, const uint16_t *src, const uint16_t *dst, int quality, int maxW, int maxH)
+static int convert(void *h, const uint16_t *src, const uint16_t *dst, int quality, int maxW, int maxH)
 {
     char q[8];
     /* quality 50-100, a larger number a better picture (the callers pass 90 high, 80 standard,
@@ -15,6 +15,21 @@ EXPORT int ConvertFunc(void *h, const uint16_t *src, const uint16_t *dst, int qu
     snprintf(q, sizeof q, "%d", 2 + (100 - quality) * 2 / 5);
     const char *codec[] = {"-c:v", "mjpeg", "-pix_fmt", "yuvj420p", "-q:v", q, "-c:a", "pcm_s16le", NULL};
     return mj_convert(h, src, dst, maxW, maxH, codec, "avi");
+}
+
+EXPORT int ConvertFunc(void *h, const uint16_t *src, const uint16_t *dst, int quality, int maxW, int maxH)
+{
+    return convert(h, src, dst, quality, maxW, maxH);
+}
+
+EXPORT int ConvertByMediaFoundationFunc(void *h, const uint16_t *src, const uint16_t *dst, int quality, int maxW, int maxH)
+{
+    return convert(h, src, dst, quality, maxW, maxH);
+}
+
+EXPORT int ConvertByDirectShowFunc(void *h, const uint16_t *src, const uint16_t *dst, int quality, int maxW, int maxH)
+{
+    return convert(h, src, dst, quality, maxW, maxH);
 }
 
 EXPORT int GetAVStreamInfoFunc(void *h, const uint16_t *src, AVStreamInfo *info)

@@ -1,5 +1,5 @@
 /* Shared part of the stand-ins for the native MJpegConverter.dll and MP4Converter.dll that
- * 002_MJpegConverterCLNs calls: the instance, progress and stop exports, reading
+ * 002_MJpegConverterCLNs calls: the instance, progress, stop and error message exports, reading
  * stream information with Debian's ffprobe and converting with Debian's ffmpeg. */
 #define _GNU_SOURCE
 #include "common.h"
@@ -220,13 +220,16 @@ int mj_probe(const char *path, AVStreamInfo *info)
 static void on_progress(void *ctx, char *line)
 {
     mj_inst *m = ctx;
+    const char *e = line;
+    while ((*e >= 'a' && *e <= 'z') || (*e >= '0' && *e <= '9') || *e == '_')
+        e++;
     pthread_mutex_lock(&m->lock);
     if (!strncmp(line, "out_time_us=", 12) && atoll(line + 12) > 0) {
         m->position = atoll(line + 12) * 10;
         if (m->duration > 0 && m->position > m->duration)
             m->position = m->duration;
-    } else if (strstr(line, "No space left")) {
-        m->nospace = 1;   /* ffmpeg's error line */
+    } else if (*line && !m->err[0] && !(e > line && *e == '=')) {
+        snprintf(m->err, sizeof m->err, "%s", line);   /* ffmpeg's first error line */
     }
     pthread_mutex_unlock(&m->lock);
 }
@@ -245,7 +248,7 @@ int mj_convert(mj_inst *m, const uint16_t *src16, const uint16_t *dst16, int max
     pthread_mutex_lock(&m->lock);
     m->stop = 0;
     m->duration = m->position = 0;
-    m->nospace = 0;
+    m->err[0] = 0;
     pthread_mutex_unlock(&m->lock);
     maxW &= ~1;   /* the maximum size is clipped downward to even */
     maxH &= ~1;
@@ -289,9 +292,13 @@ int mj_convert(mj_inst *m, const uint16_t *src16, const uint16_t *dst16, int max
         else if (st == 0)
             m->position = m->duration;
         else
-            rc = m->nospace ? MJERR_DISK_SPECE_ERR : MJERR_FATAL_ERR;
+            rc = strstr(m->err, "No space left") ? MJERR_DISK_SPECE_ERR : MJERR_FATAL_ERR;
         pthread_mutex_unlock(&m->lock);
     }
+    pthread_mutex_lock(&m->lock);
+    if (rc != MJ_S_OK && !m->err[0])
+        snprintf(m->err, sizeof m->err, "error 0x%08X: %s -> %s", (unsigned)rc, src ? src : "", dst ? dst : "");
+    pthread_mutex_unlock(&m->lock);
     free(src); free(dst); free(in); free(out);
     return rc;
 }
@@ -357,6 +364,36 @@ EXPORT int GetCurrentPositionFunc(void *h, int64_t *position)
         return MJERR_FATAL_ERR;
     pthread_mutex_lock(&m->lock);
     *position = m->position;
+    pthread_mutex_unlock(&m->lock);
+    return MJ_S_OK;
+}
+
+/* The last error text as UTF-16 into buf of len characters. */
+EXPORT int GetErrorMessageFunc(void *h, uint16_t *buf, uint32_t len)
+{
+    mj_inst *m = h;
+    const unsigned char *p;
+    uint32_t n = 0, c;
+    int k;
+    if (!m || !buf || !len)
+        return MJERR_FATAL_ERR;
+    pthread_mutex_lock(&m->lock);
+    for (p = (const unsigned char *)m->err; *p && n + 2 < len;) {
+        c = *p++;
+        k = c >= 0xF0 ? 3 : c >= 0xE0 ? 2 : c >= 0xC0 ? 1 : 0;
+        if (k)
+            c &= 0x3F >> k;
+        while (k-- > 0 && (*p & 0xC0) == 0x80)
+            c = c << 6 | (*p++ & 0x3F);
+        if (c >= 0x10000) {
+            c -= 0x10000;
+            buf[n++] = 0xD800 | c >> 10;
+            buf[n++] = 0xDC00 | (c & 0x3FF);
+        } else {
+            buf[n++] = c;
+        }
+    }
+    buf[n] = 0;
     pthread_mutex_unlock(&m->lock);
     return MJ_S_OK;
 }

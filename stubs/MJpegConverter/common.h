@@ -37,7 +37,7 @@ typedef struct {
     pid_t pid;                   /* running ffmpeg, 0 if none */
     int stop;                    /* StopFunc was called during this conversion */
     int64_t duration, position;  /* 100 ns units */
-    int nospace;                 /* ffmpeg said the disk is full */
+    char err[256];               /* last error text */
 } mj_inst;
 
 char *mj_path(const uint16_t *s);

@@ -60,6 +60,10 @@ namespace ContentsManagementApp.Tests
             Assert.Equal(1280u, info.VideoWidth);
             Assert.Equal(720u, info.VideoHeight);
             Assert.InRange(info.Duration, 19000000L, 21000000L);
+
+            int notFound = (int)MJpegConverterCL.eMJError.MJERR_INPUTFILE_NOT_FOUND;
+            Assert.Equal(notFound, converter.MJ_ConvertByMediaFoundation(dir.Combine("missing.mp4"), dst, 90, 1280, 800));
+            Assert.Equal(notFound, converter.MJ_ConvertByDirectShow(dir.Combine("missing.mp4"), dst, 90, 1280, 800));
         }
 
         [Fact]
@@ -113,6 +117,9 @@ namespace ContentsManagementApp.Tests
             Assert.Equal(640u, info.VideoWidth);
             Assert.Equal(480u, info.VideoHeight);
             Assert.Equal(16u, info.AudioBitPerSample);
+
+            Assert.Equal((int)MJpegConverterCL.eMJError.MJERR_INPUTFILE_NOT_FOUND, converter.MJ_Convert(dir.Combine("missing.mp4"), dst, ref param));
+            Assert.NotEmpty(converter.MJ_GetErrorMessage());
         }
     }
 }
