@@ -186,9 +186,18 @@ namespace ContentsManagementApp
             {
                 return;
             }
-            Current.MainWindow.IsEnabled = true;
-            pseudoModalDialog.Close();
+            Window dialog = pseudoModalDialog;
             pseudoModalDialog = null;
+            UpdateMainWindowEnabled();
+            dialog.Close();
+        }
+
+        /// <summary>
+        /// 擬似モーダルのダイアログも待機リングも無いときだけメインウィンドウを有効にする
+        /// </summary>
+        private static void UpdateMainWindowEnabled()
+        {
+            Current.MainWindow.IsEnabled = pseudoModalDialog == null && waitingRingWindow == null && closingWaitingRingWindow == null;
         }
 
         /// <summary>
@@ -232,7 +241,6 @@ namespace ContentsManagementApp
         private static Window closingWaitingRingWindow;
         private static DateTime waitingRingShownTime;
         private static bool waitingRingTimedShowing;
-        private static bool mainWindowWasEnabled;
 
         /// <summary>
         /// 時間指定表示のとき、待機リングを表示しておく最短時間
@@ -262,7 +270,6 @@ namespace ContentsManagementApp
             };
             waitingRingShownTime = DateTime.Now;
             waitingRingTimedShowing = isTimedShowing;
-            mainWindowWasEnabled = owner.IsEnabled;
             owner.IsEnabled = false;
             waitingRingWindow.Show();
         }
@@ -307,8 +314,7 @@ namespace ContentsManagementApp
         }
 
         /// <summary>
-        /// 待機リングのウィンドウを閉じ、メインウィンドウを表示前の状態に戻す（閉じたものは何もしない）
-        /// 擬似モーダルのダイアログが開いている間は無効のままにする
+        /// 待機リングのウィンドウを閉じ、メインウィンドウの有効・無効を戻す（閉じたものは何もしない）
         /// </summary>
         private static void CloseWaitingRingWindow(Window window)
         {
@@ -321,7 +327,7 @@ namespace ContentsManagementApp
                 closingWaitingRingWindow = null;
             }
             ((WaitingRing)window.Content).IsActive = false;
-            window.Owner.IsEnabled = mainWindowWasEnabled && pseudoModalDialog == null;
+            UpdateMainWindowEnabled();
             window.Close();
         }
 

@@ -1,6 +1,6 @@
 /* Shared part of the stand-ins for the native MJpegConverter.dll and MP4Converter.dll that
- * 002_MJpegConverterCLNs calls: the instance, progress, stop and error message exports, reading
- * stream information with Debian's ffprobe and converting with Debian's ffmpeg. */
+ * 002_MJpegConverterCLNs calls: the instance, progress and stop exports, reading stream
+ * information with Debian's ffprobe and converting with Debian's ffmpeg (keeping its first error line). */
 #define _GNU_SOURCE
 #include "common.h"
 #include <errno.h>
@@ -364,36 +364,6 @@ EXPORT int GetCurrentPositionFunc(void *h, int64_t *position)
         return MJERR_FATAL_ERR;
     pthread_mutex_lock(&m->lock);
     *position = m->position;
-    pthread_mutex_unlock(&m->lock);
-    return MJ_S_OK;
-}
-
-/* The last error text as UTF-16 into buf of len characters. */
-EXPORT int GetErrorMessageFunc(void *h, uint16_t *buf, uint32_t len)
-{
-    mj_inst *m = h;
-    const unsigned char *p;
-    uint32_t n = 0, c;
-    int k;
-    if (!m || !buf || !len)
-        return MJERR_FATAL_ERR;
-    pthread_mutex_lock(&m->lock);
-    for (p = (const unsigned char *)m->err; *p && n + 2 < len;) {
-        c = *p++;
-        k = c >= 0xF0 ? 3 : c >= 0xE0 ? 2 : c >= 0xC0 ? 1 : 0;
-        if (k)
-            c &= 0x3F >> k;
-        while (k-- > 0 && (*p & 0xC0) == 0x80)
-            c = c << 6 | (*p++ & 0x3F);
-        if (c >= 0x10000) {
-            c -= 0x10000;
-            buf[n++] = 0xD800 | c >> 10;
-            buf[n++] = 0xDC00 | (c & 0x3FF);
-        } else {
-            buf[n++] = c;
-        }
-    }
-    buf[n] = 0;
     pthread_mutex_unlock(&m->lock);
     return MJ_S_OK;
 }

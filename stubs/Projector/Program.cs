@@ -25,7 +25,9 @@ class Program
     const ulong StorageSize = 8UL << 30;
     static readonly string[][] Sources = { new[] { "HDMI1", "1" }, new[] { "Playlist", "2" } };
 
-    static string folder, name = "Projector", password = "admin";
+    const string Name = "Projector";
+
+    static string folder, password = "admin";
     static bool powerOff, writeProtect, full, playbackOff, signageOff;
     // 状態
     static bool timetableEnabled = true;
@@ -90,10 +92,10 @@ class Program
         var query = ParseQuery(req.RawUrl);
         Console.WriteLine(method + " " + req.RawUrl);
 
-        if (path == "" && method == "GET") { Reply(ctx, 200, "<html><body>" + WebUtility.HtmlEncode(name) + "</body></html>", "text/html"); return; }
+        if (path == "" && method == "GET") { Reply(ctx, 200); return; }
         if (path == "/standin/info" && method == "GET")
         {
-            Reply(ctx, 200, $"name={name}\nwidth=1920\nheight=1200\nsignageSupported=1\nsignageMode={(playbackOff ? 0 : 1)}\n", "text/plain");
+            Reply(ctx, 200, $"name={Name}\nwidth=1920\nheight=1200\nsignageSupported=1\nsignageMode={(playbackOff ? 0 : 1)}\n", "text/plain");
             return;
         }
         if (path == "/lighting-info/api/version" && method == "GET")
@@ -116,19 +118,13 @@ class Program
             return;
         }
         string route = method + " " + path.Substring(apiBase.Length);
-        Match m;
         switch (route)
         {
             case "GET pj":
                 Json(ctx, new JObject { ["power"] = powerOff ? "OFF" : "ON" });
                 return;
             case "GET storage-ex":
-                ulong used = (ulong)new DirectoryInfo(folder).GetFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
-                Json(ctx, new JObject
-                {
-                    ["exist"] = true, ["writeProtect"] = writeProtect, ["size"] = StorageSize,
-                    ["available"] = full ? 0 : StorageSize - used, ["projectSize"] = full ? 0 : used
-                });
+                Json(ctx, new JObject { ["exist"] = true, ["writeProtect"] = writeProtect, ["available"] = full ? 0 : StorageSize, ["projectSize"] = 0 });
                 return;
             case "GET pj/sources":
                 Json(ctx, new JObject
@@ -149,7 +145,7 @@ class Program
             case "DELETE playlists/all": Reply(ctx, 204); return;
             case "PUT remocon/all": Reply(ctx, 200); return;
             case "DELETE filters/shapes/all": ClearFolder("filters"); Reply(ctx, 204); return;
-            case "POST filters/shapes": SaveFile(ctx, "filters", query); return;
+            case "POST filters/shapes":
             case "POST filters/shapes/thumbnail": SaveFile(ctx, "filters", query); return;
             case "PUT config": Body(ctx); Reply(ctx, 200); return;
             case "POST config/group": SaveFile(ctx, "config", query); return;
@@ -175,7 +171,8 @@ class Program
                     return;
                 }
         }
-        if ((m = Regex.Match(route, @"^DELETE medias/(\d+)$")).Success)
+        Match m = Regex.Match(route, @"^DELETE medias/(\d+)$");
+        if (m.Success)
         {
             int id = int.Parse(m.Groups[1].Value);
             if (!medias.TryGetValue(id, out JObject media)) { Reply(ctx, 404); return; }
@@ -186,11 +183,11 @@ class Program
             medias.Remove(id);
             Reply(ctx, 204);
         }
-        else if ((m = Regex.Match(route, @"^POST playlists/(\d+)$")).Success)
+        else if (Regex.IsMatch(route, @"^POST playlists/\d+$"))
         {
             Reply(ctx, Body(ctx)["playlist"] == null ? 400 : 200);
         }
-        else if ((m = Regex.Match(route, @"^PUT remocon/(\d+)$")).Success)
+        else if (Regex.IsMatch(route, @"^PUT remocon/\d+$"))
         {
             Reply(ctx, Body(ctx)["playlistId"] == null ? 400 : 200);
         }

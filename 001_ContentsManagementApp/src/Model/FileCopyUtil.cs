@@ -108,7 +108,7 @@ namespace ContentsManagementApp.Model
                     done += read;
                     if (done < size)
                     {
-                        CopiedLength = start + item.Length * done / size;
+                        CopiedLength = start + (long)((double)done / size * item.Length);
                         ProgressChanged?.Invoke(this, EventArgs.Empty);
                     }
                 }

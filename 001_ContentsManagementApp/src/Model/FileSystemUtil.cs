@@ -101,12 +101,15 @@ namespace ContentsManagementApp.Model
         }
 
         /// <summary>
-        /// ファイルを移動する（移動先フォルダがなければ作り、あるファイルは置き換える）
+        /// ファイルを移動する（移動先フォルダがなければ作り、overwrite ならあるファイルは置き換える）
         /// </summary>
         public static void MoveFile(string srcPath, string dstPath, bool overwrite)
         {
             CreateFolder(Path.GetDirectoryName(dstPath));
-            SafeDeleteFile(dstPath, true);
+            if (overwrite)
+            {
+                SafeDeleteFile(dstPath, true);
+            }
             File.Move(srcPath, dstPath);
         }
 
