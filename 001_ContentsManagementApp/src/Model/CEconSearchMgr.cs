@@ -140,7 +140,7 @@ namespace ContentsManagementApp.Model
             public String szIPAddr;
 
             // Unique information
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 6, ArraySubType = UnmanagedType.ByValTStr)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 6, ArraySubType = UnmanagedType.U1)]
             public byte[] pucUniqInfo;
             public bool isSignageSupported;
             public bool isSignageModeOn;
