@@ -331,6 +331,10 @@ namespace ContentsManagementApp.Model
         public static void UpdateFilter(string mivolixProjectorFolder, CustomFilter filter)
         {
             int idx = filter.CustomID;
+            if (!Directory.Exists(Path.Combine(mivolixProjectorFolder, FOLDER_NAME_USER_SHAPE)))
+            {
+                return;
+            }
             string orgFile = FindFilterOriginalImageFile(mivolixProjectorFolder, idx);
             if (string.IsNullOrEmpty(orgFile))
             {
