@@ -36,11 +36,13 @@ namespace ContentsManagementApp.Model
             //プロトコル種別TLC1.2対応
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             //SSL接続設定(オンボロンオフグで変更)
-            //常に有効な証明書を受け入れるように設定
+            //検証に通った証明書と、接続先プロジェクタの証明書を受け入れるように設定
             ServicePointManager.ServerCertificateValidationCallback =
                 delegate (object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
                 {
-                    return true;
+                    return sslPolicyErrors == SslPolicyErrors.None
+                        || (httpClient != null && httpClient.BaseUrl != null && sender is HttpWebRequest
+                            && string.Equals(((HttpWebRequest)sender).RequestUri.Host, httpClient.BaseUrl.Host, StringComparison.OrdinalIgnoreCase));
                 };
         }
 
