@@ -246,6 +246,7 @@ namespace ContentsManagementApp.Model
                 player.MediaOpened -= OnLoaded;
                 player.MediaEnded -= OnPlayEnded;
                 player.MediaFailed -= OnError;
+                player.Close();
                 player = null;
             }
         }
