@@ -32,6 +32,7 @@ namespace ContentsManagementApp.Model
         public PresetMaskPresenter(int devWidth, int devHeight)
         {
             _staff = new WorkerStaff(devWidth, devHeight);
+            _staff.ReqEvent = new AutoResetEvent(false);
             Thread staffThread = new Thread(BackgroundWork);
             staffThread.Start(_staff);
         }
@@ -45,10 +46,13 @@ namespace ContentsManagementApp.Model
         {
             // Posts the terminate state and wakes the worker so it leaves its wait. Repeat calls
             // do nothing once Terminated.
-            if (_staff.State != MaskState.Terminated)
+            lock (_staff)
             {
-                _staff.State = MaskState.Terminated;
-                _staff.ReqEvent.Set();
+                if (_staff.State != MaskState.Terminated)
+                {
+                    _staff.State = MaskState.Terminated;
+                    _staff.ReqEvent.Set();
+                }
             }
         }
 
@@ -97,11 +101,17 @@ namespace ContentsManagementApp.Model
             WorkerStaff staff = (WorkerStaff)param;
             PresetMaskCreator maskCreator = new PresetMaskCreator(staff.DevWidth, staff.DevHeight);
             staff.MaskPixels = maskCreator.MaskPixels;
-            using (AutoResetEvent reqEvent = staff.ReqEvent = new AutoResetEvent(false))
+            using (AutoResetEvent reqEvent = staff.ReqEvent)
             {
                 // Starting in Rendered lets Show issue the first Creating request. Until this line
                 // runs the state is Initializing, so Show writes nothing.
-                staff.State = MaskState.Rendered; // 初期化
+                lock (staff)
+                {
+                    if (staff.State == MaskState.Initializing)
+                    {
+                        staff.State = MaskState.Rendered; // 初期化
+                    }
+                }
                 for (; ;)
                 {
                     staff.ReqEvent.WaitOne();
@@ -114,7 +124,13 @@ namespace ContentsManagementApp.Model
                         // The worker acts only on Creating. A wake in any other state just loops
                         // back to wait.
                         maskCreator.CreateMask(staff.ShapeId, staff.Width, staff.Height);
-                        staff.State = MaskState.Created;
+                        lock (staff)
+                        {
+                            if (staff.State == MaskState.Creating)
+                            {
+                                staff.State = MaskState.Created;
+                            }
+                        }
                     }
                 }
             }
@@ -193,6 +209,11 @@ namespace ContentsManagementApp.Model
                         _staff.Height = height;
                         _staff.State = MaskState.Creating;
                         _staff.ReqEvent.Set();
+                        if (UpdateRequest || _maskMode != mode) // 画面全体の変更
+                        {
+                            AddInvalidRect(0, 0, _vm.DeviceWidth, _vm.DeviceHeight);
+                        }
+                        UpdateRequest = false;
                         _maskMode = mode;
                         _centerX = x;
                         _centerY = y;
