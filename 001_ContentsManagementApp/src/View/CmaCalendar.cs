@@ -151,13 +151,12 @@ namespace ContentsManagementApp.View
             // selection behaviour.
             if (fe.DataContext is DateTime && _e.ClickCount > 1)
             {
-                // Throws when SelectedDate is null, so a repeat click requires a date to already
-                // be selected.
-                DateTime selected = (DateTime)this.SelectedDate;
+                // SelectedDate may be null when no date is selected.
+                DateTime? selected = this.SelectedDate;
                 DateTime calc = (DateTime)fe.DataContext;
                 // A repeat click on a day other than the selected one is swallowed, so it does not
                 // change the selection. A repeat click on the selected day passes through.
-                if (0 != selected.CompareTo(calc)) 
+                if (selected != calc) 
                 {
                     _e.Handled = true;
                 }
