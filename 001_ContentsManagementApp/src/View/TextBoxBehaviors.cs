@@ -438,7 +438,7 @@ namespace ContentsManagementApp.View
 
             // Counts the bytes left after the selection is removed. With MaxByte 10 and "abcd" in
             // the box, 6 bytes are left.
-            int keepByte = GetMaxByte(_textBox) - encode.GetByteCount(newText);
+            int keepByte = Math.Max(0, GetMaxByte(_textBox) - encode.GetByteCount(newText));
 
             // _TextBoxに改行コードが入っている場合は取り除いて比較する
             _inputText = _inputText.Replace("\r", string.Empty);
