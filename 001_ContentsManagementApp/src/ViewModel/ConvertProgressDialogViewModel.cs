@@ -286,7 +286,7 @@ namespace ContentsManagementApp.ViewModel
 
                         // 変換処理
                         int _code = await RunAsync(inputPath, tmpPath, Quality, 1280, 800);
-                        if (_code != 0)
+                        if (_code != 0 && stopRequest == false)
                         {
                             _info.Result = 2;
                             _info.ErrorDescription = GetErrorMessage(_code);
