@@ -48,9 +48,9 @@ namespace ContentsManagementApp.ViewModel
                 // typing and from re-entering those setters.
                 if (!editInputDateFlag)
                 {
-                    SelectYear = selectedTargetDate.Year.ToString("D4");
-                    SelectMonth = selectedTargetDate.Month.ToString("D2");
-                    SelectDay = selectedTargetDate.Day.ToString("D2");
+                    SelectYear = value.Year.ToString("D4");
+                    SelectMonth = value.Month.ToString("D2");
+                    SelectDay = value.Day.ToString("D2");
                 }
                 
                 ExecutButton_IsEnabled = IsLocked(selectedTargetDate) ? false : true;
@@ -80,9 +80,9 @@ namespace ContentsManagementApp.ViewModel
                 this.SetProperty(ref selectYear, value);
                 if (TimeTableUtil.CheckValidDate(selectYear, selectMonth, selectDay, DisplayDateStart, DisplayDateEnd))
                 {
-                    // Only the edited part is taken from the text. The other parts come from the
-                    // last valid date, which matches the other text boxes when the check passes.
-                    SelectedTargetDate = new DateTime(int.Parse(selectYear), selectedTargetDate.Month, selectedTargetDate.Day);
+                    // All three parts are taken from the text boxes, which the check has just
+                    // validated together.
+                    SelectedTargetDate = new DateTime(int.Parse(selectYear), int.Parse(selectMonth), int.Parse(selectDay));
                     ExecutButton_IsEnabled = IsLocked(SelectedTargetDate) ? false : true;
                 }
                 else
@@ -103,7 +103,7 @@ namespace ContentsManagementApp.ViewModel
                 this.SetProperty(ref selectMonth, value);
                 if (TimeTableUtil.CheckValidDate(selectYear, selectMonth, selectDay, DisplayDateStart, DisplayDateEnd))
                 {
-                    SelectedTargetDate = new DateTime(selectedTargetDate.Year, int.Parse(selectMonth), selectedTargetDate.Day);
+                    SelectedTargetDate = new DateTime(int.Parse(selectYear), int.Parse(selectMonth), int.Parse(selectDay));
                     ExecutButton_IsEnabled = IsLocked(SelectedTargetDate) ? false : true;
                 }
                 else
@@ -124,7 +124,7 @@ namespace ContentsManagementApp.ViewModel
                 this.SetProperty(ref selectDay, value);
                 if (TimeTableUtil.CheckValidDate(selectYear, selectMonth, selectDay, DisplayDateStart, DisplayDateEnd))
                 {
-                    SelectedTargetDate = new DateTime(selectedTargetDate.Year, selectedTargetDate.Month, int.Parse(selectDay));
+                    SelectedTargetDate = new DateTime(int.Parse(selectYear), int.Parse(selectMonth), int.Parse(selectDay));
                     ExecutButton_IsEnabled = IsLocked(SelectedTargetDate) ? false : true;
                 }
                 else
@@ -153,6 +153,10 @@ namespace ContentsManagementApp.ViewModel
             DisplayDateStart = _dateStart;
             DisplayDateEnd = _dateEnd;
             SelectedTargetDate = DateTime.Today;
+            if (!TimeTableUtil.CheckValidDate(selectYear, selectMonth, selectDay, DisplayDateStart, DisplayDateEnd))
+            {
+                ExecutButton_IsEnabled = false;
+            }
         }
 
         private void OkButtonClicked()
