@@ -42,9 +42,9 @@ namespace ContentsManagementApp.ViewModel
                 this.SetProperty(ref deleteStartDate, value);
                 if (!editInputStartDateFlag)
                 {
-                    SelectStartYear = deleteStartDate.Year.ToString("D4");
-                    SelectStartMonth = deleteStartDate.Month.ToString("D2");
-                    SelectStartDay = deleteStartDate.Day.ToString("D2");
+                    SelectStartYear = value.Year.ToString("D4");
+                    SelectStartMonth = value.Month.ToString("D2");
+                    SelectStartDay = value.Day.ToString("D2");
                 }
             }
         }
@@ -58,9 +58,9 @@ namespace ContentsManagementApp.ViewModel
                 this.SetProperty(ref deleteEndDate, value);
                 if (!editInputEndDateFlag)
                 {
-                    SelectEndYear = deleteEndDate.Year.ToString("D4");
-                    SelectEndMonth = deleteEndDate.Month.ToString("D2");
-                    SelectEndDay = deleteEndDate.Day.ToString("D2");
+                    SelectEndYear = value.Year.ToString("D4");
+                    SelectEndMonth = value.Month.ToString("D2");
+                    SelectEndDay = value.Day.ToString("D2");
                 }
             }
         }
@@ -87,10 +87,9 @@ namespace ContentsManagementApp.ViewModel
                 this.SetProperty(ref selectStartYear, value);
                 if (DateTimeInputCheck(selectStartYear, selectStartMonth, selectStartDay))
                 {
-                    // The other date parts come from the last valid start date, not from the text.
-                    // They agree whenever DateTimeInputCheck has passed.
-                    DeleteStartDate = new DateTime(int.Parse(selectStartYear), deleteStartDate.Month, deleteStartDate.Day);
-                    if (DeleteStartDate > DeleteEndDate)
+                    // All date parts come from the text, which DateTimeInputCheck has just validated.
+                    DeleteStartDate = new DateTime(int.Parse(selectStartYear), int.Parse(selectStartMonth), int.Parse(selectStartDay));
+                    if (DeleteStartDate > DeleteEndDate || !DateTimeInputCheck(selectEndYear, selectEndMonth, selectEndDay))
                     {
                         ExecutButton_IsEnabled = false;
                     }
@@ -117,8 +116,8 @@ namespace ContentsManagementApp.ViewModel
                 this.SetProperty(ref selectStartMonth, value);
                 if (DateTimeInputCheck(selectStartYear, selectStartMonth, selectStartDay))
                 {
-                    DeleteStartDate = new DateTime(deleteStartDate.Year, int.Parse(selectStartMonth), deleteStartDate.Day);
-                    if (DeleteStartDate > DeleteEndDate)
+                    DeleteStartDate = new DateTime(int.Parse(selectStartYear), int.Parse(selectStartMonth), int.Parse(selectStartDay));
+                    if (DeleteStartDate > DeleteEndDate || !DateTimeInputCheck(selectEndYear, selectEndMonth, selectEndDay))
                     {
                         ExecutButton_IsEnabled = false;
                     }
@@ -145,8 +144,8 @@ namespace ContentsManagementApp.ViewModel
                 this.SetProperty(ref selectStartDay, value);
                 if (DateTimeInputCheck(selectStartYear, selectStartMonth, selectStartDay))
                 {
-                    DeleteStartDate = new DateTime(deleteStartDate.Year, deleteStartDate.Month, int.Parse(selectStartDay));
-                    if (DeleteStartDate > DeleteEndDate)
+                    DeleteStartDate = new DateTime(int.Parse(selectStartYear), int.Parse(selectStartMonth), int.Parse(selectStartDay));
+                    if (DeleteStartDate > DeleteEndDate || !DateTimeInputCheck(selectEndYear, selectEndMonth, selectEndDay))
                     {
                         ExecutButton_IsEnabled = false;
                     }
@@ -177,8 +176,8 @@ namespace ContentsManagementApp.ViewModel
                 this.SetProperty(ref selectEndYear, value);
                 if (DateTimeInputCheck(selectEndYear, selectEndMonth, selectEndDay))
                 {
-                    DeleteEndDate = new DateTime(int.Parse(selectEndYear), deleteEndDate.Month, deleteEndDate.Day);
-                    if (DeleteStartDate > DeleteEndDate)
+                    DeleteEndDate = new DateTime(int.Parse(selectEndYear), int.Parse(selectEndMonth), int.Parse(selectEndDay));
+                    if (DeleteStartDate > DeleteEndDate || !DateTimeInputCheck(selectStartYear, selectStartMonth, selectStartDay))
                     {
                         ExecutButton_IsEnabled = false;
                     }
@@ -205,8 +204,8 @@ namespace ContentsManagementApp.ViewModel
                 this.SetProperty(ref selectEndMonth, value);
                 if (DateTimeInputCheck(selectEndYear, selectEndMonth, selectEndDay))
                 {
-                    DeleteEndDate = new DateTime(deleteEndDate.Year, int.Parse(selectEndMonth), deleteEndDate.Day);
-                    if (DeleteStartDate > DeleteEndDate)
+                    DeleteEndDate = new DateTime(int.Parse(selectEndYear), int.Parse(selectEndMonth), int.Parse(selectEndDay));
+                    if (DeleteStartDate > DeleteEndDate || !DateTimeInputCheck(selectStartYear, selectStartMonth, selectStartDay))
                     {
                         ExecutButton_IsEnabled = false;
                     }
@@ -233,8 +232,8 @@ namespace ContentsManagementApp.ViewModel
                 this.SetProperty(ref selectEndDay, value);
                 if (DateTimeInputCheck(selectEndYear, selectEndMonth, selectEndDay))
                 {
-                    DeleteEndDate = new DateTime(deleteEndDate.Year, deleteEndDate.Month, int.Parse(selectEndDay));
-                    if (DeleteStartDate > DeleteEndDate)
+                    DeleteEndDate = new DateTime(int.Parse(selectEndYear), int.Parse(selectEndMonth), int.Parse(selectEndDay));
+                    if (DeleteStartDate > DeleteEndDate || !DateTimeInputCheck(selectStartYear, selectStartMonth, selectStartDay))
                     {
                         ExecutButton_IsEnabled = false;
                     }
