@@ -619,6 +619,9 @@ namespace ContentsManagementApp.ViewModel
                 return true;
             }
 
+            bool previousAutoLevel = customFilter.AutoLevel;
+            string previousImagePath = this.SelectedImagePath;
+
             // The wait cursor is reset in finally on both success and failure.
             Mouse.OverrideCursor = Cursors.Wait;
             try {
@@ -651,6 +654,8 @@ namespace ContentsManagementApp.ViewModel
                 // データ変更イベント発生
                 this.ModifiedEvent?.Invoke(this, EventArgs.Empty);
             } catch (Exception e) {
+                customFilter.AutoLevel = previousAutoLevel;
+                this.SelectedImagePath = previousImagePath;
                 App.LogException(e);
                 App.ShowErrorBox("COMMON_ERROR_MESSAGE_BODY_FILE_ACCESS", "COMMON_ERROR_CAPTION");
                 // On failure IsEdit stays true, so the edit remains pending and the caller keeps
