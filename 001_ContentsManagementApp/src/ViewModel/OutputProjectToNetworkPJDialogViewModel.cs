@@ -365,6 +365,14 @@ namespace ContentsManagementApp.ViewModel
             if (_searchRet != CEconSearchMgr._e_EconSearchRet._e_EconSearchRetSuccess)
             {
                 App.ShowWarningBox("SEARCH_NETWORK_PROJECTOR_ERROR_MESSAGE", "COMMON_ERROR_CAPTION");
+                if (tab_LoadedIndex == 0)
+                {
+                    AutoSearchProjectorTabItemViewModel.UpdateResearchButtonState(true);
+                }
+                else if (tab_LoadedIndex == 2)
+                {
+                    IpSearchProjectorTabItemViewModel.UpdateSearchButtonState(true);
+                }
                 return;
             }
 
