@@ -2092,7 +2092,14 @@ namespace ContentsManagementApp.ViewModel
                 {
                     foreach (KeyValuePair<int, RegisteredMedia> item in _margeList)
                     {
-                        RegisteredContent content = ImportedContentsInfo_List.FirstOrDefault(x => x.MediaID == item.Value.MediaID);
+                        RegisteredContent content = ImportedContentsInfo_List.FirstOrDefault(x => x.MediaID == item.Value.MediaID)
+                            ?? loaded_queue.FirstOrDefault(x => x.MediaID == item.Value.MediaID);
+                        if (content == null)
+                        {
+                            item.Value.LoadThumbnailImage(ProjectData);
+                            content = new RegisteredContent(item.Value);
+                            loaded_queue.Enqueue(content);
+                        }
 
                         for (int i = 0; i < TimelineContentsInfo_List.Count; i++)
                         {
