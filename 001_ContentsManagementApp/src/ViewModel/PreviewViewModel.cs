@@ -1495,9 +1495,9 @@ namespace ContentsManagementApp.ViewModel
 
             // calc start item & offset
             int remain = posSeek;
-            // A seek past the end is pulled back to 1 ms before the end, so the loop below finds
-            // the last item.
-            if (remain > _playlist.Last().SeekEndTime)
+            // A seek at or past the end is pulled back to 1 ms before the end, so the loop below
+            // finds the last item.
+            if (remain >= _playlist.Last().SeekEndTime)
             {
                 remain = _playlist.Last().SeekEndTime - 1;
             }
