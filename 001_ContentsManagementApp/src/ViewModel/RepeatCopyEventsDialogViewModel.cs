@@ -70,9 +70,9 @@ namespace ContentsManagementApp.ViewModel
                 // does not overwrite the text fields the user is typing in.
                 if (!editInputStartDateFlag)
 				{
-                    SelectStartYear = repeatCopyStartDate.Year.ToString("D4");
-                    SelectStartMonth = repeatCopyStartDate.Month.ToString("D2");
-                    SelectStartDay = repeatCopyStartDate.Day.ToString("D2");
+                    SelectStartYear = value.Year.ToString("D4");
+                    SelectStartMonth = value.Month.ToString("D2");
+                    SelectStartDay = value.Day.ToString("D2");
                 }
             }
         }
@@ -86,9 +86,9 @@ namespace ContentsManagementApp.ViewModel
                 SetProperty(ref repeatCopyEndDate, value);
                 if (!editInputEndDateFlag)
 				{
-                    SelectEndYear = repeatCopyEndDate.Year.ToString("D4");
-                    SelectEndMonth = repeatCopyEndDate.Month.ToString("D2");
-                    SelectEndDay = repeatCopyEndDate.Day.ToString("D2");
+                    SelectEndYear = value.Year.ToString("D4");
+                    SelectEndMonth = value.Month.ToString("D2");
+                    SelectEndDay = value.Day.ToString("D2");
                 }
             }
         }
@@ -195,17 +195,14 @@ namespace ContentsManagementApp.ViewModel
             get { return selectStartYear; }
             set
             {
-                // The other parts come from the current date, not the typed text, so changing the
-                // year of a February 29 date to a non-leap year throws in the DateTime constructor
-                // unless the validity check rejects it first.
                 editInputStartDateFlag = true;
                 SetProperty(ref selectStartYear, value);
                 if (DateTimeInputCheck(selectStartYear, selectStartMonth, selectStartDay))
                 {
-                    RepeatCopyStartDate = new DateTime(int.Parse(selectStartYear), repeatCopyStartDate.Month, repeatCopyStartDate.Day);
+                    RepeatCopyStartDate = new DateTime(int.Parse(selectStartYear), int.Parse(selectStartMonth), int.Parse(selectStartDay));
                     // The range is valid only when start is on or before end; a date equal to the
                     // end is accepted.
-                    successDateTimeFlag = (RepeatCopyStartDate > RepeatCopyEndDate) ? false : true;
+                    successDateTimeFlag = (RepeatCopyStartDate > RepeatCopyEndDate) ? false : DateTimeInputCheck(selectEndYear, selectEndMonth, selectEndDay);
                 }
                 else
                 {
@@ -226,8 +223,8 @@ namespace ContentsManagementApp.ViewModel
                 SetProperty(ref selectStartMonth, value);
                 if (DateTimeInputCheck(selectStartYear, selectStartMonth, selectStartDay))
                 {
-                    RepeatCopyStartDate = new DateTime(repeatCopyStartDate.Year, int.Parse(selectStartMonth), repeatCopyStartDate.Day);
-                    successDateTimeFlag = (RepeatCopyStartDate > RepeatCopyEndDate) ? false : true;
+                    RepeatCopyStartDate = new DateTime(int.Parse(selectStartYear), int.Parse(selectStartMonth), int.Parse(selectStartDay));
+                    successDateTimeFlag = (RepeatCopyStartDate > RepeatCopyEndDate) ? false : DateTimeInputCheck(selectEndYear, selectEndMonth, selectEndDay);
                 }
                 else
                 {
@@ -248,8 +245,8 @@ namespace ContentsManagementApp.ViewModel
                 SetProperty(ref selectStartDay, value);
                 if (DateTimeInputCheck(selectStartYear, selectStartMonth, selectStartDay))
                 {
-                    RepeatCopyStartDate = new DateTime(repeatCopyStartDate.Year, repeatCopyStartDate.Month, int.Parse(selectStartDay));
-                    successDateTimeFlag = (RepeatCopyStartDate > RepeatCopyEndDate) ? false : true;
+                    RepeatCopyStartDate = new DateTime(int.Parse(selectStartYear), int.Parse(selectStartMonth), int.Parse(selectStartDay));
+                    successDateTimeFlag = (RepeatCopyStartDate > RepeatCopyEndDate) ? false : DateTimeInputCheck(selectEndYear, selectEndMonth, selectEndDay);
                 }
                 else
                 {
@@ -270,8 +267,8 @@ namespace ContentsManagementApp.ViewModel
                 SetProperty(ref selectEndYear, value);
                 if (DateTimeInputCheck(selectEndYear, selectEndMonth, selectEndDay))
                 {
-                    RepeatCopyEndDate = new DateTime(int.Parse(selectEndYear), repeatCopyEndDate.Month, repeatCopyEndDate.Day);
-                    successDateTimeFlag = (RepeatCopyStartDate > RepeatCopyEndDate) ? false : true;
+                    RepeatCopyEndDate = new DateTime(int.Parse(selectEndYear), int.Parse(selectEndMonth), int.Parse(selectEndDay));
+                    successDateTimeFlag = (RepeatCopyStartDate > RepeatCopyEndDate) ? false : DateTimeInputCheck(selectStartYear, selectStartMonth, selectStartDay);
                 }
                 else
                 {
@@ -292,8 +289,8 @@ namespace ContentsManagementApp.ViewModel
                 SetProperty(ref selectEndMonth, value);
                 if (DateTimeInputCheck(selectEndYear, selectEndMonth, selectEndDay))
                 {
-                    RepeatCopyEndDate = new DateTime(repeatCopyEndDate.Year, int.Parse(selectEndMonth), repeatCopyEndDate.Day);
-                    successDateTimeFlag = (RepeatCopyStartDate > RepeatCopyEndDate) ? false : true;
+                    RepeatCopyEndDate = new DateTime(int.Parse(selectEndYear), int.Parse(selectEndMonth), int.Parse(selectEndDay));
+                    successDateTimeFlag = (RepeatCopyStartDate > RepeatCopyEndDate) ? false : DateTimeInputCheck(selectStartYear, selectStartMonth, selectStartDay);
                 }
                 else
                 {
@@ -314,8 +311,8 @@ namespace ContentsManagementApp.ViewModel
                 SetProperty(ref selectEndDay, value);
                 if (DateTimeInputCheck(selectEndYear, selectEndMonth, selectEndDay))
                 {
-                    RepeatCopyEndDate = new DateTime(repeatCopyEndDate.Year, repeatCopyEndDate.Month, int.Parse(selectEndDay));
-                    successDateTimeFlag = (RepeatCopyStartDate > RepeatCopyEndDate) ? false : true;
+                    RepeatCopyEndDate = new DateTime(int.Parse(selectEndYear), int.Parse(selectEndMonth), int.Parse(selectEndDay));
+                    successDateTimeFlag = (RepeatCopyStartDate > RepeatCopyEndDate) ? false : DateTimeInputCheck(selectStartYear, selectStartMonth, selectStartDay);
                 }
                 else
                 {
