@@ -409,9 +409,9 @@ namespace ContentsManagementApp.ViewModel
                 this.CloseButtonText = App.LoadString("COMMON_BUTTON_CLOSE");
             }
 
-            // Finished is set last, so a close click after this point closes the dialog with true
-            // even if uploads failed or were cancelled.
-            this.outputProjectState = OutputProjectState.finished;
+            // Finished is set last only when every upload succeeded, so a close click after this
+            // point closes the dialog with true only on success and with false otherwise.
+            this.outputProjectState = result == OutputResult.Success ? OutputProjectState.finished : OutputProjectState.cancel;
         }
 
         private async Task<bool> ConnectProjector(NetworkProjectorInfo uploadProjector)
@@ -441,6 +441,7 @@ namespace ContentsManagementApp.ViewModel
         {
             foreach (var curProject in OutputProjectInfo_List)
             {
+                if (curProject.Result == OutputResult.Success || curProject.Result == OutputResult.Failed) { continue; }
                 curProject.Result = OutputResult.Cancel;
             }
         }
