@@ -492,7 +492,7 @@ namespace ContentsManagementApp.ViewModel
             }
 
             var _sameNameIpSearchProjector = IpSearchProjectorTabItemViewModel.IpSearchedProjector;
-            if (_sameNameIpSearchProjector != null && 
+            if (_sameNameIpSearchProjector != null && _sameNameIpSearchProjector.ProjectorName == _syncProjectorName &&
                 !_outputRecentProjectorList.Any(projector => projector.ProjectorName == _sameNameIpSearchProjector.ProjectorName && projector.IpAddress == _sameNameIpSearchProjector.IpAddress))
             {
                 _outputRecentProjectorList.Add(_sameNameIpSearchProjector);
