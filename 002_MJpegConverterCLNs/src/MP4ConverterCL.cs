@@ -128,7 +128,9 @@ namespace MJpegConverterCLNs
         {
             // Because param is passed by ref, any values the native side writes into it are
             // visible to the caller after return.
-            return MP4ConverterCL.ConvertFunc(m_hConverter, srcFileName, dstFileName, ref param);
+            int result = MP4ConverterCL.ConvertFunc(m_hConverter, srcFileName, dstFileName, ref param);
+            GC.KeepAlive(this);
+            return result;
         }
 
         /// <summary>
