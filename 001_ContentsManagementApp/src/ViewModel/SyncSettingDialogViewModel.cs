@@ -236,6 +236,14 @@ namespace ContentsManagementApp.ViewModel
             if (_searchRet != CEconSearchMgr._e_EconSearchRet._e_EconSearchRetSuccess)
             {
                 App.ShowWarningBox("SEARCH_NETWORK_PROJECTOR_ERROR_MESSAGE", "SEARCH_PROJECTOR_ERROR_DIALOG_CAPTION");
+                if (tab_LoadedIndex == 0)
+                {
+                    AutoSearchProjectorTabItemViewModel.UpdateResearchButtonState(true);
+                }
+                else if (tab_LoadedIndex == 2)
+                {
+                    IpSearchProjectorTabItemViewModel.UpdateSearchButtonState(true);
+                }
                 return;
             }
 
