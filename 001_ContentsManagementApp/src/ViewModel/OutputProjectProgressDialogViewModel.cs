@@ -488,12 +488,13 @@ namespace ContentsManagementApp.ViewModel
         }
 
         /// <summary>
-        /// Overwrites every result, including targets that already succeeded.
+        /// Targets that already succeeded or failed keep their result.
         /// </summary>
         private void SetCancelResultToAllUploadDestination()
         {
             foreach(OutputDestinationInfo outputDestinationInfo in this.OutputProjectInfo_List)
             {
+                if (outputDestinationInfo.Result == OutputResult.Success || outputDestinationInfo.Result == OutputResult.Failed) { continue; }
                 outputDestinationInfo.Result = OutputResult.Cancel;
             }
         }
