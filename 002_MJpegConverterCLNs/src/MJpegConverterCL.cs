@@ -318,7 +318,9 @@ namespace MJpegConverterCLNs
         {
             // Returns the native result code unchanged. 0 means success; other values can be
             // compared against eMJError.
-            return MJpegConverterCL.ConvertFunc(m_hMJpegConverter, srcFileName, dstFileName, quality, maxOutWidth, maxOutHeight);
+            int result = MJpegConverterCL.ConvertFunc(m_hMJpegConverter, srcFileName, dstFileName, quality, maxOutWidth, maxOutHeight);
+            GC.KeepAlive(this);
+            return result;
         }
 
         /// <summary>
@@ -332,7 +334,9 @@ namespace MJpegConverterCLNs
         /// <param name="maxOutHeight">Max output frame height(in pixel).It will be clipped downward to even.</param>
         public int MJ_ConvertByMediaFoundation(string srcFileName, string dstFileName, int quality, int maxOutWidth, int maxOutHeight)
         {
-            return MJpegConverterCL.ConvertByMediaFoundationFunc(m_hMJpegConverter, srcFileName, dstFileName, quality, maxOutWidth, maxOutHeight);
+            int result = MJpegConverterCL.ConvertByMediaFoundationFunc(m_hMJpegConverter, srcFileName, dstFileName, quality, maxOutWidth, maxOutHeight);
+            GC.KeepAlive(this);
+            return result;
         }
 
         /// <summary>
@@ -346,7 +350,9 @@ namespace MJpegConverterCLNs
         /// <param name="maxOutHeight">Max output frame height(in pixel).It will be clipped downward to even.</param>
         public int MJ_ConvertByDirectShow(string srcFileName, string dstFileName, int quality, int maxOutWidth, int maxOutHeight)
         {
-            return MJpegConverterCL.ConvertByDirectShowFunc(m_hMJpegConverter, srcFileName, dstFileName, quality, maxOutWidth, maxOutHeight);
+            int result = MJpegConverterCL.ConvertByDirectShowFunc(m_hMJpegConverter, srcFileName, dstFileName, quality, maxOutWidth, maxOutHeight);
+            GC.KeepAlive(this);
+            return result;
         }
 
         /// <summary>
