@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using ContentsManagementApp.Model;
+using ContentsManagementApp.ViewModel;
 using Xunit;
 
 namespace ContentsManagementApp.Tests
@@ -83,6 +84,32 @@ namespace ContentsManagementApp.Tests
 
             list.Delete(Day);
             Assert.Null(list.Get(Day));
+        }
+
+        // J44 / J45: the dialogs take the dates their text boxes show, and enable OK only when both dates are valid
+        [Fact]
+        public void PeriodDialogs_TakeTheTypedDates()
+        {
+            var delete = new DeletePeriodDialogViewModel(new ScheduleInfoList(), new DateTime(2000, 1, 1), new DateTime(2100, 12, 31));
+            delete.DeleteStartDate = new DateTime(2030, 4, 10);
+            delete.DeleteEndDate = new DateTime(2030, 6, 15);
+            Assert.Equal("10", delete.SelectStartDay);
+            delete.SelectStartDay = "31";
+            delete.SelectStartMonth = "05";
+            Assert.Equal(new DateTime(2030, 5, 31), delete.DeleteStartDate);
+            Assert.True(delete.ExecutButton_IsEnabled);
+            delete.SelectEndDay = "31";
+            delete.SelectStartDay = "30";
+            Assert.False(delete.ExecutButton_IsEnabled);
+
+            var repeat = new RepeatCopyEventsDialogViewModel(new DateTime(2000, 1, 1), new DateTime(2100, 12, 31), new DateTime(2030, 4, 9));
+            repeat.RepeatCopyEndDate = new DateTime(2030, 5, 31);
+            repeat.SelectStartDay = "31";
+            repeat.SelectStartMonth = "05";
+            Assert.Equal(new DateTime(2030, 5, 31), repeat.RepeatCopyStartDate);
+            repeat.SelectStartDay = "32";
+            repeat.SelectEndDay = "30";
+            Assert.False(repeat.ExecutButton_IsEnabled);
         }
 
         // J44: weekly repeat copy fills the chosen weekdays, keeps locked days, clears weekdays without a template
