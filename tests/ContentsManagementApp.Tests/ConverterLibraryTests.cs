@@ -9,7 +9,7 @@ using Xunit;
 namespace ContentsManagementApp.Tests
 {
     /// <summary>
-    /// Jobs L1-L4: the converter library (002) on movies made here with ffmpeg.
+    /// The converter library (002) on movies made here with ffmpeg.
     /// </summary>
     public class ConverterLibraryTests : IDisposable
     {

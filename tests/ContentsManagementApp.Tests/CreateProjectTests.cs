@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ContentsManagementApp.Tests
 {
-    // J04 / J14: the checks the new-project page and the copy dialog run before a project folder is made
+    // The checks the new-project page and the copy dialog run before a project folder is made
     public class CreateProjectTests
     {
         [Fact]

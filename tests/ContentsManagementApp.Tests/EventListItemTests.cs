@@ -6,7 +6,7 @@ using EventListItem = ContentsManagementApp.ViewModel.EventListItem;
 
 namespace ContentsManagementApp.Tests
 {
-    // J39: the selected day's event bars (1 minute = 1 unit of height, 5-minute slots)
+    // The selected day's event bars (1 minute = 1 unit of height, 5-minute slots)
     public class EventListItemTests
     {
         private class Playlists : IQueryPlaylist

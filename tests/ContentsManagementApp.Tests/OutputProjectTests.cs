@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ContentsManagementApp.Tests
 {
-    // J53: outputting a project to a drive copies its projector folder and its auto-start file
+    // Outputting a project to a drive copies its projector folder and its auto-start file
     public class OutputProjectTests
     {
         static readonly string movie = PlaylistContentsData.CreateContentRelativePath(MediaInfo.Category.Movie, "a.avi");

@@ -6,7 +6,7 @@ namespace ContentsManagementApp.Tests
 {
     public class ProjectFolderTests
     {
-        // J04 / J05: opening a project makes the hidden, locked temp folder with the project's folders
+        // Opening a project makes the hidden, locked temp folder with the project's folders
         [Fact]
         public void CreateLockedTempFolder_MakesFoldersAndLocksTheProject()
         {

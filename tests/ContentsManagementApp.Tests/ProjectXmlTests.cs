@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ContentsManagementApp.Tests
 {
-    // J13: the writers that saving a project runs, read back as opening a project reads them
+    // The writers that saving a project runs, read back as opening a project reads them
     public class ProjectXmlTests
     {
         [Fact]

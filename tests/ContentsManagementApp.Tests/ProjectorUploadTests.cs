@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ContentsManagementApp.Tests
 {
-    // J54: connecting to a network projector before an upload, against the projector stand-in on 127.0.0.1
+    // Connecting to a network projector before an upload, against the projector stand-in on 127.0.0.1
     public class ProjectorUploadTests
     {
         /// <summary>

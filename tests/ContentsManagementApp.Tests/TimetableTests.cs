@@ -10,7 +10,7 @@ namespace ContentsManagementApp.Tests
     {
         private static readonly DateTime Day = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(1);
 
-        // J40: a new event is added to the day; an overlapping one is found as such
+        // A new event is added to the day; an overlapping one is found as such
         [Fact]
         public void AddEvent_StoresEventAndDetectsOverlap()
         {
@@ -24,7 +24,7 @@ namespace ContentsManagementApp.Tests
             Assert.False(day.IsOverlaped(TimeTableUtil.CalcHourMinTime(10, 30), TimeTableUtil.CalcHourMinTime(11, 0)));
         }
 
-        // J40 / J41: the dialog refuses a fifth event in one hour, counting an event that runs into the hour
+        // The dialog refuses a fifth event in one hour, counting an event that runs into the hour
         [Fact]
         public void CountHourEvents_CountsEventsReachingIntoTheHour()
         {
@@ -41,7 +41,7 @@ namespace ContentsManagementApp.Tests
             Assert.Equal(1, day.CountHourEvents(9));
         }
 
-        // J41 / J42: editing replaces the event found by its start; deleting the last event removes the day
+        // Editing replaces the event found by its start; deleting the last event removes the day
         [Fact]
         public void ModifyAndDeleteEvent()
         {
@@ -61,7 +61,7 @@ namespace ContentsManagementApp.Tests
             Assert.Null(list.Get(Day));
         }
 
-        // J43 / J45 / J46 / J47: copy a day, delete a period over months, locked days are reported
+        // Copy a day, delete a period over months, locked days are reported
         [Fact]
         public void CopyDeletePeriodAndLocks()
         {
@@ -86,7 +86,7 @@ namespace ContentsManagementApp.Tests
             Assert.Null(list.Get(Day));
         }
 
-        // J44 / J45: the dialogs take the dates their text boxes show, and enable OK only when both dates are valid
+        // The dialogs take the dates their text boxes show, and enable OK only when both dates are valid
         [Fact]
         public void PeriodDialogs_TakeTheTypedDates()
         {
@@ -112,7 +112,7 @@ namespace ContentsManagementApp.Tests
             Assert.False(repeat.ExecutButton_IsEnabled);
         }
 
-        // J44: weekly repeat copy fills the chosen weekdays, keeps locked days, clears weekdays without a template
+        // Weekly repeat copy fills the chosen weekdays, keeps locked days, clears weekdays without a template
         [Fact]
         public void CopyScheduleByWeekly_FollowsTheWeekPattern()
         {
