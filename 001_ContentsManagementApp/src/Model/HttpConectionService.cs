@@ -41,8 +41,8 @@ namespace ContentsManagementApp.Model
                 delegate (object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
                 {
                     return sslPolicyErrors == SslPolicyErrors.None
-                        || (httpClient != null && httpClient.BaseUrl != null && sender is HttpWebRequest
-                            && string.Equals(((HttpWebRequest)sender).RequestUri.Host, httpClient.BaseUrl.Host, StringComparison.OrdinalIgnoreCase));
+                        || (httpClient != null && httpClient.BaseUrl != null && sender is HttpWebRequest request
+                            && string.Equals(request.RequestUri.Host, httpClient.BaseUrl.Host, StringComparison.OrdinalIgnoreCase));
                 };
         }
 
