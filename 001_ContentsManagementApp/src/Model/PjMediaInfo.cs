@@ -71,7 +71,7 @@ namespace ContentsManagementApp.Model
                 originalName = _mediaInfo.OrgFileName;
             }
             thumbnailPath = _mediaInfo.RelativeThumbnailPath;
-            playTime = (int)_mediaInfo.PlayTime;
+            playTime = _mediaInfo.PlayTime;
         }
     }
 }

@@ -179,7 +179,7 @@ namespace ContentsManagementApp.Model
         public void ShowLastFrame(PreviewViewModel _vm)
         {
             // Works only because the constructor always assigns a VideoPlayer to _player.
-            var player = (VideoPlayer)(PlayerBase)_player;
+            var player = (VideoPlayer)_player;
             player.ShowLastFrame(_vm);
         }
 

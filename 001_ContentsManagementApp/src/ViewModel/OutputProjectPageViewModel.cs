@@ -157,8 +157,8 @@ namespace ContentsManagementApp.ViewModel
                 updateInfo.ProjectName,
                 _projectPath,
                 updateInfo,
-                ((ICreateDialogService)_dlgOutputProject).CreateDialog<OutputProjectToNetworkPJDialog>(),
-                ((ICreateDialogService)_dlgOutputProject).CreateDialog<OutputProjectProgressDialog>());
+                _dlgOutputProject.CreateDialog<OutputProjectToNetworkPJDialog>(),
+                _dlgOutputProject.CreateDialog<OutputProjectProgressDialog>());
 
             // The export dialog is shown later through the dispatcher, so this method returns true
             // before the dialog closes. The temp folder is released only when that deferred dialog

@@ -927,7 +927,7 @@ namespace ContentsManagementApp.ViewModel
         // 画像フォルダ変更
         private void ChangePictureFolder(TextBox _picturePathTextBox)
         {
-            string folder = (string)_picturePathTextBox.Text;
+            string folder = _picturePathTextBox.Text;
 
             // パス存在チェック
             if (Directory.Exists(folder) == false)

@@ -865,7 +865,7 @@ namespace ContentsManagementApp.ViewModel
                 return;
             }
 
-            ScrollOffset = (int)item.EventStart;
+            ScrollOffset = item.EventStart;
         }
 
         public void EventListMouseDoubleClicked(object _parameter)
@@ -1019,7 +1019,7 @@ namespace ContentsManagementApp.ViewModel
                 int index = EventList.FindIndex(x => x.OriginalEvent.StartHourMin == selectedEvent.StartHourMin);
                 if (index >= 0)
                 {
-                    ScrollOffset = (int)EventList[index].EventStart;
+                    ScrollOffset = EventList[index].EventStart;
                     EventList_SelectedIndex = index;
                 }
             }
