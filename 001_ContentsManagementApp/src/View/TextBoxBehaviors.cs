@@ -235,7 +235,7 @@ namespace ContentsManagementApp.View
                 return false;
             }
 
-            // RLPProperty（依存関係プロパティ）から、入力可能なデータの最大値を取得する。
+            // MaxNumericProperty（依存関係プロパティ）から、入力可能なデータの最大値を取得する。
             var maxNumeric = GetMaxNumeric(_textBox);
 
             // 入力したデータが最大値を超えているかチェックする。
@@ -245,7 +245,7 @@ namespace ContentsManagementApp.View
                 return false;
             }
 
-            // RLPProperty（依存関係プロパティ）から、入力可能なデータの最小値を取得する。
+            // MinNumericProperty（依存関係プロパティ）から、入力可能なデータの最小値を取得する。
             var minNumeric = GetMinNumeric(_textBox);
 
             // 入力したデータが最小値を下回っているかチェックする。
@@ -446,13 +446,13 @@ namespace ContentsManagementApp.View
             _inputText = _inputText.Replace("\n", string.Empty);
 
             // 入力するテキストのバイト数を取得する
-            byte[] inputText = encode.GetBytes(_inputText);
+            byte[] inputBytes = encode.GetBytes(_inputText);
 
             // 入力できるバイト数を超えた場合
-            if (keepByte < inputText.Length)
+            if (keepByte < inputBytes.Length)
             {
                 //0～バイト数のvalueに代入する
-                _inputText = _inputText.Substring(0, encode.GetString(inputText, 0, keepByte).Length);
+                _inputText = _inputText.Substring(0, encode.GetString(inputBytes, 0, keepByte).Length);
                 // Takes off characters from the end until the byte count fits. With 4 bytes left
                 // and input "あい" (6 bytes), "あ" (3 bytes) is kept.
                 while (encode.GetByteCount(_inputText) > keepByte)
@@ -612,13 +612,12 @@ namespace ContentsManagementApp.View
         private static bool CheckInputTextIsProjectorPermissionChar(TextBox _textBox, string _inputText)
         {
             // 入力文字列を1文字づつ取り出しチェック
-            string hoge = _inputText;
             // Accepts only printable ASCII from 0x20 to 0x7E, minus the characters listed in the
             // switch below.
-            for (int i = 0; i < hoge.Length; i++)
+            for (int i = 0; i < _inputText.Length; i++)
             {
                 // charに変換
-                char c = Convert.ToChar(hoge[i]);
+                char c = _inputText[i];
 
                 // プロジェクターのパーミッションで使用できない文字チェック
                 if ((c < 0x20) || (0x7F < c))
@@ -626,8 +625,8 @@ namespace ContentsManagementApp.View
                     return false;
                 }
 
-                // These printable characters are also refused, along with the space. The DEL case
-                // is never reached, because 0x7F is already excluded by the range check above.
+                // These printable characters are also refused, along with the space and DEL (0x7F),
+                // which the range check above lets through.
                 switch (c)
                 {
                     case '"':  // 0x22 "
