@@ -153,10 +153,10 @@ namespace ContentsManagementApp.View
             {
                 // SelectedDate may be null when no date is selected.
                 DateTime? selected = this.SelectedDate;
-                DateTime calc = (DateTime)fe.DataContext;
+                DateTime clickedDate = (DateTime)fe.DataContext;
                 // A repeat click on a day other than the selected one is swallowed, so it does not
                 // change the selection. A repeat click on the selected day passes through.
-                if (selected != calc) 
+                if (selected != clickedDate) 
                 {
                     _e.Handled = true;
                 }

@@ -417,9 +417,9 @@ namespace ContentsManagementApp.View
             }
 
             var dropContentsInfo = (_sender as ListBoxItem).DataContext as TimelineContent;
-            var ObservableCollection = this.playlistTabItem_TimelineContentsInfoListBox.ItemsSource as ObservableCollection<TimelineContent>;
+            var timelineContents = this.playlistTabItem_TimelineContentsInfoListBox.ItemsSource as ObservableCollection<TimelineContent>;
             // The index is -1 if the item under the pointer is not in the collection.
-            int index = ObservableCollection.IndexOf(dropContentsInfo);
+            int index = timelineContents.IndexOf(dropContentsInfo);
             PlaylistTabItemViewModel vm = this.DataContext as PlaylistTabItemViewModel;
 
             // A null contents list means the drag came from Explorer. The list fields are cleared
@@ -474,11 +474,11 @@ namespace ContentsManagementApp.View
 
                 if (this.dragContentsInfoIndex >= 0)
                 {
-                    ObservableCollection<TimelineContent> ObservableCollection =
+                    ObservableCollection<TimelineContent> timelineContents =
                         this.playlistTabItem_TimelineContentsInfoListBox.ItemsSource as ObservableCollection<TimelineContent>;
                     // Dropping on empty timeline space moves the dragged item to the last
                     // position.
-                    vm.MoveTimelineContentsInfo(this.dragContentsInfoIndex, ObservableCollection.Count - 1);
+                    vm.MoveTimelineContentsInfo(this.dragContentsInfoIndex, timelineContents.Count - 1);
                 }
                 else
                 {
