@@ -62,9 +62,9 @@ namespace ContentsManagementApp.Model
         /// Example: base "Playlist", index 3, ".xml" gives "Playlist3.xml"; index -1 gives
         /// "Playlist.xml".
         /// </summary>
-        private string GetFileName(int index = -1)
+        private string GetFileName(int index = InvalidIndex)
         {
-            if(index == -1)
+            if(index == InvalidIndex)
             {
                 return _xmlFileBase + _xmlFileExt;
             }
@@ -74,7 +74,7 @@ namespace ContentsManagementApp.Model
             }
         }
 
-        public string GetFullPathName(int index = -1)
+        public string GetFullPathName(int index = InvalidIndex)
         {
             // Joined with a backslash, so folderName must not end in one.
             return _xmlFolderName + @"\" + GetFileName(index);
@@ -320,7 +320,7 @@ namespace ContentsManagementApp.Model
             return true;
         }
 
-        public bool IsFileExist(int index = -1)
+        public bool IsFileExist(int index = InvalidIndex)
         {
             
             return File.Exists(GetFullPathName(index));

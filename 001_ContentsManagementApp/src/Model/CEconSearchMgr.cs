@@ -132,11 +132,11 @@ namespace ContentsManagementApp.Model
             // Projector ID
             public int nProjectorID;
             // Projector name
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 1024)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = BUFF_SIZE_STRING)]
             public String szPjName;
 
             // projector's ip address
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 1024)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = BUFF_SIZE_STRING)]
             public String szIPAddr;
 
             // Unique information
@@ -236,7 +236,7 @@ namespace ContentsManagementApp.Model
         private int _CallBackDllCore(CALLBACK_DLL_INFO stCallBackInfoTmp)
         {
             // Any command other than the two handled below also returns -1.
-            int nRet = -1;
+            int nRet = ENGINE_ERROR_UNKNOWN;
             try {
                 int nCmdNo = stCallBackInfoTmp.nCmd;
 

@@ -111,7 +111,7 @@ namespace ContentsManagementApp.Model
             conf_root.Add(MakeWindowPlacementElement(_data));
 
             // XMLファイル保存 globalConfigXml はアプリ実行上は useCache(-1) にしていることに注意。
-            Save(conf_root, -1);
+            Save(conf_root, InvalidIndex);
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace ContentsManagementApp.Model
         public void Import(ref AppConfigData _data)
         {
             // XMLファイル読み込み globalConfigXml はアプリ実行上は useCache(-1) にしていることに注意。
-            XElement conf_root = Load(-1);
+            XElement conf_root = Load(InvalidIndex);
 
             // 最近使ったフォルダは初期化してから読み込む
             _data.recentFolders.Clear();
@@ -347,17 +347,15 @@ namespace ContentsManagementApp.Model
                 {
                     return;
                 }
-                // The literals "X" and "Y" match WINDOWPLACEMENT_X_ELEM_NAME and
-                // WINDOWPLACEMENT_Y_ELEM_NAME, which are used when writing.
-                _data.prevPlacement.minPosition.X = LoadElementInt(minposi, "X");
-                _data.prevPlacement.minPosition.Y = LoadElementInt(minposi, "Y");
+                _data.prevPlacement.minPosition.X = LoadElementInt(minposi, WINDOWPLACEMENT_X_ELEM_NAME);
+                _data.prevPlacement.minPosition.Y = LoadElementInt(minposi, WINDOWPLACEMENT_Y_ELEM_NAME);
                 XElement maxposi = place.Element(WINDOWPLACEMENT_MAXPOSITION_ELEM_NAME);
                 if (maxposi == null)
                 {
                     return;
                 }
-                _data.prevPlacement.maxPosition.X = LoadElementInt(maxposi, "X");
-                _data.prevPlacement.maxPosition.Y = LoadElementInt(maxposi, "Y");
+                _data.prevPlacement.maxPosition.X = LoadElementInt(maxposi, WINDOWPLACEMENT_X_ELEM_NAME);
+                _data.prevPlacement.maxPosition.Y = LoadElementInt(maxposi, WINDOWPLACEMENT_Y_ELEM_NAME);
                 XElement normposi = place.Element(WINDOWPLACEMENT_NORMALPOSITION_ELEM_NAME);
                 if (normposi == null)
                 {

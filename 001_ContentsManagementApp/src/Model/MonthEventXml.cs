@@ -221,7 +221,7 @@ namespace ContentsManagementApp.Model
             {
                 monthEvent.Add(MakeDayEventElement(dayScheduleInfo));
             }
-            Save(monthEvent, -1);
+            Save(monthEvent, InvalidIndex);
         }
 
 
@@ -235,7 +235,7 @@ namespace ContentsManagementApp.Model
             int lastDay = DateTime.DaysInMonth(CalcYear(event_yearMonth), CalcMonth(event_yearMonth));
 
             // 読み込み
-            XElement monthEvent = Load(-1);
+            XElement monthEvent = Load(InvalidIndex);
             List<DayScheduleInfo> monthEventList = new List<DayScheduleInfo>();
             foreach (XElement dayEventElement in monthEvent.Elements(DAY_EVENT_NAME))
             {

@@ -25,7 +25,7 @@ namespace ContentsManagementApp.Model
             ColorID = 0;
             ColorRgb = new FilterRGB();
             Brightness = 100;
-            ShapeID = 0;
+            ShapeID = EffectShapeKinds.NONE;
             AlphaPattern = 1;
             Location = new PresetFilterLocationV2();
         }

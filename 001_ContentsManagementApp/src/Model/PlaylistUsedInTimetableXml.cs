@@ -100,7 +100,7 @@ namespace ContentsManagementApp.Model
             }
             // Playlists used in no month are never written, so an empty schedule produces only the
             // bare root element.
-            Save(usedPlaylists, -1);
+            Save(usedPlaylists, InvalidIndex);
         }
     }
 }

@@ -376,7 +376,7 @@ namespace ContentsManagementApp.Model
             double thumbnailWidth = width + (movieThumbnailBandWidth * 2);
             // The canvas width is capped at the 120-unit view width; the bands may then cover the
             // edges of the image.
-            double maxWidth = 120 * factor.X;
+            double maxWidth = THUMBNAIL_VIEW_WIDTH * factor.X;
             if (thumbnailWidth > maxWidth)
                 thumbnailWidth = maxWidth;
 

@@ -31,7 +31,7 @@ namespace ContentsManagementApp.Model
         public void Import(List<CustomFilter> _list)
         {
             // The entry order in the file is matched to the list order by position, not by id.
-            XElement root = Load(-1);
+            XElement root = Load(InvalidIndex);
             int index = 0;
             foreach (XElement element in root.Elements(XML_ELEMENT_USER_SHAPE))
             {
@@ -58,7 +58,7 @@ namespace ContentsManagementApp.Model
                 AddElement(XML_ELEMENT_AUTO_LEVEL, model.AutoLevel, userShape);
                 root.Add(userShape);
             }
-            Save(root, -1);
+            Save(root, InvalidIndex);
         }
     }
 }

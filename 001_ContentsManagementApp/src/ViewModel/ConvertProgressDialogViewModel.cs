@@ -285,7 +285,7 @@ namespace ContentsManagementApp.ViewModel
                         }
 
                         // 変換処理
-                        int _code = await RunAsync(inputPath, tmpPath, Quality, 1280, 800);
+                        int _code = await RunAsync(inputPath, tmpPath, Quality, ContentsFileFormatCheck.ConvertMaxWidth_AVI, ContentsFileFormatCheck.ConvertMaxHeight_AVI);
                         if (_code != 0 && stopRequest == false)
                         {
                             _info.Result = 2;

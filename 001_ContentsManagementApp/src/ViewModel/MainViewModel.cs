@@ -120,9 +120,8 @@ namespace ContentsManagementApp.ViewModel
                     dlgCreator.CreateDialog<ReservedOutputProjectProgressDialog>());
 
             // 画面間に必要なデータをコンテキストに格納
-            pageList[0].DataContext = this.TopScreenViewModel;
-            // The indices follow NavigationPage: 0 is top, 1 is edit.
-            pageList[1].DataContext = this.EditScreenViewModel;
+            pageList[(int)NavigationPage.top].DataContext = this.TopScreenViewModel;
+            pageList[(int)NavigationPage.edit].DataContext = this.EditScreenViewModel;
 
             // 表示方向を更新する処理を追加
             this.TopScreenViewModel.ChangeFlowDirectionEvent += delegate (FlowDirection _flowValue)

@@ -95,8 +95,8 @@ namespace ContentsManagementApp.ViewModel
             this.ViewImage = FolderImage;
 
             // 120x80 is the same box that CreateThumbnailImage fits thumbnails into.
-            this.ViewWidth = 120;
-			this.ViewHeight = 80;
+            this.ViewWidth = ThumbnailCreator.THUMBNAIL_VIEW_WIDTH;
+			this.ViewHeight = ThumbnailCreator.THUMBNAIL_VIEW_HEIGHT;
 
 			// リビジョン120対応_フォルダコンテンツ追加機能_start
 			this.NeedConvert = false;
@@ -159,7 +159,7 @@ namespace ContentsManagementApp.ViewModel
 
             // Fits the view image into 120x80. This is reached only after ViewImage has been set
             // above.
-            System.Drawing.Size size = ThumbnailCreator.GetViewSize(ViewImage.PixelWidth, ViewImage.PixelHeight, 120, 80);
+            System.Drawing.Size size = ThumbnailCreator.GetViewSize(ViewImage.PixelWidth, ViewImage.PixelHeight, ThumbnailCreator.THUMBNAIL_VIEW_WIDTH, ThumbnailCreator.THUMBNAIL_VIEW_HEIGHT);
             this.ViewWidth = size.Width;
             this.ViewHeight = size.Height;
 

@@ -188,8 +188,8 @@ namespace ContentsManagementApp.ViewModel
 			for (int i = 0; i < 3; i++)
 			{
 				MP4ConverterCL.MP4Param mP4Param = default(MP4ConverterCL.MP4Param);
-				mP4Param.VideoMaxWidth = 1920u;
-				mP4Param.VideoMaxHeight = 1200u;
+				mP4Param.VideoMaxWidth = ContentsFileFormatCheck.ConvertMaxWidth_MP4;
+				mP4Param.VideoMaxHeight = ContentsFileFormatCheck.ConvertMaxHeight_MP4;
 				mP4Param.VideoEncodeMode = MP4ConverterCL.MP4RateControlMode.UnconstrainedVBR;
 				mP4Param.VideoQualityParam = array[i] * 1000;
 				mP4Param.VideoQualityParam2 = 0u;
@@ -713,7 +713,7 @@ namespace ContentsManagementApp.ViewModel
 				else
 				{
 					info.IsConvertingNow = true;
-					num = converter.MJ_Convert(info.InputFilePath, convertingFilePathName, info.Quality, 1280, 800);
+					num = converter.MJ_Convert(info.InputFilePath, convertingFilePathName, info.Quality, ContentsFileFormatCheck.ConvertMaxWidth_AVI, ContentsFileFormatCheck.ConvertMaxHeight_AVI);
 					info.IsConvertingNow = false;
 				}
 				// A cancel request leaves the temporary file unrenamed, and the caller cleans it

@@ -779,7 +779,7 @@ namespace ContentsManagementApp.ViewModel
 
             // Init: Preset Mask
             Filter_List = new List<FilterBase>();
-            Filter_List.Add(new FilterBase("PLAYLIST_SETTING_DIALOG_EFFECT_NONE", 0));
+            Filter_List.Add(new FilterBase("PLAYLIST_SETTING_DIALOG_EFFECT_NONE", EffectShapeKinds.NONE));
             Filter_List.AddRange(ProjectDataManager.PresetFilter_List);
             Filter_List.AddRange(projectData.CustomFilter_List);
 

@@ -168,7 +168,7 @@ namespace ContentsManagementApp.ViewModel
 
             // ビュー画像のサイズを取得して保存しておく.
             System.Drawing.Size size = ThumbnailCreator.GetViewSize(ViewImage.PixelWidth, ViewImage.PixelHeight,
-                120, 80);
+                ThumbnailCreator.THUMBNAIL_VIEW_WIDTH, ThumbnailCreator.THUMBNAIL_VIEW_HEIGHT);
             ViewWidth = size.Width;
             ViewHeight = size.Height;
         }
