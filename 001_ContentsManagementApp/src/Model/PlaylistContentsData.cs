@@ -30,17 +30,16 @@ namespace ContentsManagementApp.Model
         private const string FOLDER_NAME_THUMBNAIL = "THUMBNAIL";
 
         /// <summary>
-        /// Only the two THUMBNAIL leaf paths are passed to CreateFolder. Of the two locals,
-        /// movieFolder holds the PICTURE path and pictureFolder the MOVIE path.
+        /// Only the two THUMBNAIL leaf paths are passed to CreateFolder.
         /// </summary>
         public static void CreateContentsFolder(string projectorFolder)
         {
             //■MIVOLIX_PROJECTOR\MEDIA\PICTURE\THUMBNAIL
             //　MIVOLIX_PROJECTOR\MEDIA\MOVIE\THUMBNAIL
-            string movieFolder = Path.Combine(projectorFolder, FOLDER_NAME_MEDIA, FOLDER_NAME_PICTURE, FOLDER_NAME_THUMBNAIL);
-            string pictureFolder = Path.Combine(projectorFolder, FOLDER_NAME_MEDIA, FOLDER_NAME_MOVIE, FOLDER_NAME_THUMBNAIL);
-            FileSystemUtil.CreateFolder(movieFolder);
+            string pictureFolder = Path.Combine(projectorFolder, FOLDER_NAME_MEDIA, FOLDER_NAME_PICTURE, FOLDER_NAME_THUMBNAIL);
+            string movieFolder = Path.Combine(projectorFolder, FOLDER_NAME_MEDIA, FOLDER_NAME_MOVIE, FOLDER_NAME_THUMBNAIL);
             FileSystemUtil.CreateFolder(pictureFolder);
+            FileSystemUtil.CreateFolder(movieFolder);
         }
 
         /// <summary>

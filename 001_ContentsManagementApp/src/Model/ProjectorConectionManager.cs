@@ -347,9 +347,9 @@ namespace ContentsManagementApp.Model {
       if (!pjStorageStatus.exist || pjStorageStatus.writeProtect) {
         throw new ProjectorUploadException(this, "UploadStatus: Failed", UploadExceptionStatus.ExternalStorageError);
       }
-      DirectoryInfo destDirInfo = new DirectoryInfo(_srcProjRootFolder);
+      DirectoryInfo srcDirInfo = new DirectoryInfo(_srcProjRootFolder);
       // アップロード対象サイズの計算
-      TotalUploadSize = GetDirectorySize(destDirInfo);
+      TotalUploadSize = GetDirectorySize(srcDirInfo);
       // 空容量不足
       if (pjStorageStatus.available + pjStorageStatus.projectSize < (ulong)TotalUploadSize) {
         throw new ProjectorUploadException(this, "UploadStatus: Failed", UploadExceptionStatus.InsufficientMemoryError);
@@ -669,17 +669,17 @@ namespace ContentsManagementApp.Model {
     /// プロジェクターへの送信メディアリストデータの作成
     /// </summary>
     /// <param name="_srcProjRootFolder">アップロード対象のプロジェクトフォルダのパス</param>
-    /// <param name="projectorType">プロジェクト動画タイプ</param>
+    /// <param name="projectType">プロジェクト動画タイプ</param>
     /// <param name="pjSupportMp4">プロジェクサポートMp4フラグ</param>
 		/// <returns>プロジェクターへのアップロード用medialistデータ</returns>
-    private List<PjMediaInfo> CreateUploadPjMediaList(string _srcProjRootFolder, AcceptableMovieFormat projectorType, bool pjSupportMp4) {
+    private List<PjMediaInfo> CreateUploadPjMediaList(string _srcProjRootFolder, AcceptableMovieFormat projectType, bool pjSupportMp4) {
       MedialistXml srcMedialistXml = new MedialistXml(ProjectFolderManager.GetProjectorFolder(_srcProjRootFolder));
       List<MediaInfo> srcMediaInfoList = srcMedialistXml.Import();
       List<PjMediaInfo> uploadMediaList = new List<PjMediaInfo>();
       foreach (MediaInfo mediaInfo in srcMediaInfoList) {
         // pjMediaInfo を新たに作成
         PjMediaInfo pjMediaInfo = new PjMediaInfo();
-        pjMediaInfo.SetPjMediaInfoData(mediaInfo, projectorType, pjSupportMp4);
+        pjMediaInfo.SetPjMediaInfoData(mediaInfo, projectType, pjSupportMp4);
         uploadMediaList.Add(pjMediaInfo);
       }
       return uploadMediaList;
@@ -967,11 +967,11 @@ namespace ContentsManagementApp.Model {
       var srcProjectorFolder = ProjectFolderManager.GetProjectorFolder(srcProjRootFolder);
       var calendarListXml = new CalendarListsXml(srcProjectorFolder);
       // 月別イベントファイルをアップロード
-      var packedFoldersList = calendarListXml.Import();
+      var yearMonthList = calendarListXml.Import();
       // Month event files are sent first, then calendarlist.xml, then the
       // playlist-used-in-timetable file. Each one counts its own bytes toward progress.
-      foreach (var packedFolder in packedFoldersList) {
-        MonthEventXml monthEventXml = new MonthEventXml(srcProjectorFolder, packedFolder);
+      foreach (var yearMonth in yearMonthList) {
+        MonthEventXml monthEventXml = new MonthEventXml(srcProjectorFolder, yearMonth);
         var uploadEventFilePath = monthEventXml.GetFullPathName(-1);
         var response = await httpConectionService.PostBinaryAsync(pjBaseUrl + $@"/timetable?filename={Uri.EscapeDataString(Path.GetFileName(uploadEventFilePath))}", uploadEventFilePath, cancelToken);
         if (response.StatusCode != HttpStatusCode.OK) {

@@ -20,15 +20,15 @@ namespace ContentsManagementApp.Model
         #endregion
 
         #region XMLファイル名関連
-        private const string FILTER_XML_FOLDER = "\\CONFIG";
-        private const string FILTER_XML_FILEBASE = "Remocon";
+        private const string XML_FOLDER = "\\CONFIG";
+        private const string XML_FILEBASE = "Remocon";
         #endregion
         
         /// <summary>
         /// コンストラクタ
         /// </summary>
         /// <param name="projectorFolder">プロジェクターのフォルダ</param>
-        public RemoconXml(string projectorFolder) : base(projectorFolder + FILTER_XML_FOLDER, FILTER_XML_FILEBASE, ".xml")
+        public RemoconXml(string projectorFolder) : base(projectorFolder + XML_FOLDER, XML_FILEBASE, ".xml")
         {
         }
 

@@ -203,10 +203,10 @@ namespace ContentsManagementApp.Model
         public ScheduleInfoList()
         {
             // 表示期間の開始日（開始月の1日）と終了日（終了月の末日）を求める
-            DateTime today = DateTime.Today.AddMonths(-TARGET_PERIOD_MAX_RANGE);
+            DateTime _monthStartDate = DateTime.Today.AddMonths(-TARGET_PERIOD_MAX_RANGE);
             // The period runs from the first day of the month 120 months back to the last day of
             // the month 120 months ahead.
-            PeriodStartDate = new DateTime(today.Year, today.Month, 1);
+            PeriodStartDate = new DateTime(_monthStartDate.Year, _monthStartDate.Month, 1);
             DateTime _monthEndDate = DateTime.Today.AddMonths(TARGET_PERIOD_MAX_RANGE);
             PeriodEndDate = new DateTime(_monthEndDate.Year, _monthEndDate.Month, DateTime.DaysInMonth(_monthEndDate.Year, _monthEndDate.Month));
 

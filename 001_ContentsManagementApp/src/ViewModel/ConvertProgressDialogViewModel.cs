@@ -567,7 +567,7 @@ namespace ContentsManagementApp.ViewModel
             // until neither the file nor any "name(n)_*.avi" split part exists.
             int num = 0;
             string outputName;
-            string s;
+            string outputPath;
             while (true)
             {
                 outputName = Path.GetFileNameWithoutExtension(_inputFileName);
@@ -575,12 +575,12 @@ namespace ContentsManagementApp.ViewModel
                 {
                     outputName = $"{outputName}({num})";
                 }
-                s = string.Format("{0}\\{1}.avi", _folderPath, outputName);
-                if (!File.Exists(s))
+                outputPath = string.Format("{0}\\{1}.avi", _folderPath, outputName);
+                if (!File.Exists(outputPath))
                 {
                     // マルチファイルを考慮する
-                    string searchTeiFileName = string.Format("{0}_*.avi", outputName);
-                    int fileCount = Directory.GetFiles(_folderPath, searchTeiFileName).Count();
+                    string splitPartPattern = string.Format("{0}_*.avi", outputName);
+                    int fileCount = Directory.GetFiles(_folderPath, splitPartPattern).Count();
                     if (fileCount == 0)
                     {
                         break;
@@ -588,7 +588,7 @@ namespace ContentsManagementApp.ViewModel
                 }
                 num++;
             }
-            return s;
+            return outputPath;
         }
 
         /// <summary>

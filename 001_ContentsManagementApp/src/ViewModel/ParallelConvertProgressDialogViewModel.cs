@@ -175,7 +175,7 @@ namespace ContentsManagementApp.ViewModel
 
 		/// <summary>
 		/// The table is static and built once, so every later instance reuses it. Entry i holds a
-		/// quality value of array[i] * 1000, for example 8192 * 1000 = 8,192,000 for index 1.
+		/// quality value of qualityValues[i] * 1000, for example 8192 * 1000 = 8,192,000 for index 1.
 		/// </summary>
 		private static void InitMP4ParamList()
 		{
@@ -184,14 +184,14 @@ namespace ContentsManagementApp.ViewModel
 				return;
 			}
 			MP4ParamTable = new MP4ConverterCL.MP4Param[3];
-			uint[] array = new uint[3] { 4096u, 8192u, 10240u };
+			uint[] qualityValues = new uint[3] { 4096u, 8192u, 10240u };
 			for (int i = 0; i < 3; i++)
 			{
 				MP4ConverterCL.MP4Param mP4Param = default(MP4ConverterCL.MP4Param);
 				mP4Param.VideoMaxWidth = ContentsFileFormatCheck.ConvertMaxWidth_MP4;
 				mP4Param.VideoMaxHeight = ContentsFileFormatCheck.ConvertMaxHeight_MP4;
 				mP4Param.VideoEncodeMode = MP4ConverterCL.MP4RateControlMode.UnconstrainedVBR;
-				mP4Param.VideoQualityParam = array[i] * 1000;
+				mP4Param.VideoQualityParam = qualityValues[i] * 1000;
 				mP4Param.VideoQualityParam2 = 0u;
 				mP4Param.UseWin8Extension = 1u;
 				mP4Param.UseCABAC = 1u;
@@ -585,22 +585,22 @@ namespace ContentsManagementApp.ViewModel
 				}
 				if (positionValue > 0)
 				{
-					double num = positionValue * 100.0 / _convertingInfo.Duration;
-					if (num > 100.0)
+					double percent = positionValue * 100.0 / _convertingInfo.Duration;
+					if (percent > 100.0)
 					{
-						num = 100.0;
+						percent = 100.0;
 					}
 					if (string.IsNullOrEmpty(_convertingInfo.OutputFileName2))
 					{
-						_convertingInfo.ProgressValue = num;
+						_convertingInfo.ProgressValue = percent;
 						return;
 					}
 					if (_convertingInfo.IsMP4Transcoding)
 					{
-						_convertingInfo.ProgressValue = 50.0 + num / 2.0;
+						_convertingInfo.ProgressValue = 50.0 + percent / 2.0;
 						return;
 					}
-					_convertingInfo.ProgressValue = num / 2.0;
+					_convertingInfo.ProgressValue = percent / 2.0;
 				}
 			}
 		}
@@ -636,9 +636,9 @@ namespace ContentsManagementApp.ViewModel
 				string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(filePath);
 				string extension = Path.GetExtension(filePath);
 				string[] files = Directory.GetFiles(Path.GetDirectoryName(filePath), fileNameWithoutExtension + "_*" + extension);
-				foreach (string filePath2 in files)
+				foreach (string partFilePath in files)
 				{
-					FileSystemUtil.SafeDeleteFile(filePath2, throwOnError: true);
+					FileSystemUtil.SafeDeleteFile(partFilePath, throwOnError: true);
 				}
 			}
 			catch
@@ -655,24 +655,24 @@ namespace ContentsManagementApp.ViewModel
 		private static void RenameOutputFiles(ParallelConvertInfo info, string tmpFilePathName, string outputPathName)
 		{
 			info.DividedFilePathList.Clear();
-			string text = Path.GetFileNameWithoutExtension(tmpFilePathName) + "_";
+			string partPrefix = Path.GetFileNameWithoutExtension(tmpFilePathName) + "_";
 			string extension = Path.GetExtension(tmpFilePathName);
-			int num = Directory.GetFiles(SaveFolderPath, text + "*" + extension).Length;
-			if (num > 0)
+			int partCount = Directory.GetFiles(SaveFolderPath, partPrefix + "*" + extension).Length;
+			if (partCount > 0)
 			{
-				if (num == 1 || num > 99)
+				if (partCount == 1 || partCount > 99)
 				{
-					throw new FileNotFoundException(Path.Combine(SaveFolderPath, text + "*" + extension));
+					throw new FileNotFoundException(Path.Combine(SaveFolderPath, partPrefix + "*" + extension));
 				}
 				try
 				{
-					string extension2 = Path.GetExtension(outputPathName);
-					for (int i = 1; i <= num; i++)
+					string outputExtension = Path.GetExtension(outputPathName);
+					for (int i = 1; i <= partCount; i++)
 					{
-						string sourceFileName = Path.Combine(SaveFolderPath, text + i + extension);
-						string text2 = Path.Combine(SaveFolderPath, text + i + extension2);
-						File.Move(sourceFileName, text2);
-						info.DividedFilePathList.Add(text2);
+						string sourceFileName = Path.Combine(SaveFolderPath, partPrefix + i + extension);
+						string partOutputPath = Path.Combine(SaveFolderPath, partPrefix + i + outputExtension);
+						File.Move(sourceFileName, partOutputPath);
+						info.DividedFilePathList.Add(partOutputPath);
 					}
 				}
 				catch
@@ -698,7 +698,7 @@ namespace ContentsManagementApp.ViewModel
 		/// </summary>
 		private int Convert(ParallelConvertInfo info)
 		{
-			int num = 0;
+			int result = 0;
 			try
 			{
 				string convertingFilePathName = GetConvertingFilePathName(info.OutputFileName);
@@ -707,47 +707,47 @@ namespace ContentsManagementApp.ViewModel
 				{
 					MP4ConverterCL.MP4Param param = ConvertParam(info.Quality);
 					info.IsConvertingNow = true;
-					num = _mp4Converter.MJ_Convert(info.InputFilePath, convertingFilePathName, ref param);
+					result = _mp4Converter.MJ_Convert(info.InputFilePath, convertingFilePathName, ref param);
 					info.IsConvertingNow = false;
 				}
 				else
 				{
 					info.IsConvertingNow = true;
-					num = converter.MJ_Convert(info.InputFilePath, convertingFilePathName, info.Quality, ContentsFileFormatCheck.ConvertMaxWidth_AVI, ContentsFileFormatCheck.ConvertMaxHeight_AVI);
+					result = converter.MJ_Convert(info.InputFilePath, convertingFilePathName, info.Quality, ContentsFileFormatCheck.ConvertMaxWidth_AVI, ContentsFileFormatCheck.ConvertMaxHeight_AVI);
 					info.IsConvertingNow = false;
 				}
 				// A cancel request leaves the temporary file unrenamed, and the caller cleans it
 				// up.
-				if (num != 0 || DialogCancelButtonClicked || ConvertContentCancelAndDeleted || ConvertCanceledAndConvertorDeleted)
+				if (result != 0 || DialogCancelButtonClicked || ConvertContentCancelAndDeleted || ConvertCanceledAndConvertorDeleted)
 				{
-					return num;
+					return result;
 				}
 				RenameOutputFiles(info, convertingFilePathName, Path.Combine(SaveFolderPath, info.OutputFileName));
 				if (info.DividedFilePathList.Count > 0 || string.IsNullOrEmpty(info.OutputFileName2))
 				{
-					return num;
+					return result;
 				}
 				string convertingFilePathName2 = GetConvertingFilePathName(info.OutputFileName2);
 				info.IsMP4Transcoding = ContentsFileFormatCheck.CheckMP4Extension(info.OutputFileName2);
 				MP4ConverterCL.MP4Param param2 = ConvertParam(info.Quality);
 				info.IsConvertingNow = true;
-				num = _mp4Converter.MJ_Convert(info.InputFilePath, convertingFilePathName2, ref param2);
+				result = _mp4Converter.MJ_Convert(info.InputFilePath, convertingFilePathName2, ref param2);
 				info.IsConvertingNow = false;
-				if (num == 0)
+				if (result == 0)
 				{
 					RenameOutputFiles(info, convertingFilePathName2, Path.Combine(SaveFolderPath, info.OutputFileName2));
 					if (info.DividedFilePathList.Count > 0)
 					{
-						num = -2147220819;
+						result = -2147220819;
 					}
 				}
 			}
 			catch
 			{
 				info.IsConvertingNow = false;
-				num = -2147220819;
+				result = -2147220819;
 			}
-			return num;
+			return result;
 		}
 
 		/// <summary>

@@ -1089,32 +1089,28 @@ namespace ContentsManagementApp.ViewModel
                     // ignored.
                     if (FilterWidth < FilterWidthMax)
                     {
-                        int wk = FilterWidth + 1;
-                        FilterWidth = wk;
+                        FilterWidth++;
                     }
                 }
                 else if (param == "Height")
                 {
                     if (FilterHeight < FilterHeightMax)
                     {
-                        int wk = FilterHeight + 1;
-                        FilterHeight = wk;
+                        FilterHeight++;
                     }
                 }
                 else if (param == "X")
                 {
                     if (FilterX < FilterXMax)
                     {
-                        int wk = FilterX + 1;
-                        FilterX = wk;
+                        FilterX++;
                     }
                 }
                 else if (param == "Y")
                 {
                     if (FilterY < FilterYMax)
                     {
-                        int wk = FilterY + 1;
-                        FilterY = wk;
+                        FilterY++;
                     }
                 }
             }
@@ -1128,32 +1124,28 @@ namespace ContentsManagementApp.ViewModel
                 {
                     if (FilterWidth > FilterWidthMin)
                     {
-                        int wk = FilterWidth - 1;
-                        FilterWidth = wk;
+                        FilterWidth--;
                     }
                 }
                 else if (param == "Height")
                 {
                     if (FilterHeight > FilterHeightMin)
                     {
-                        int wk = FilterHeight - 1;
-                        FilterHeight = wk;
+                        FilterHeight--;
                     }
                 }
                 else if (param == "X")
                 {
                     if (FilterX > 0)
                     {
-                        int wk = FilterX - 1;
-                        FilterX = wk;
+                        FilterX--;
                     }
                 }
                 else if (param == "Y")
                 {
                     if (FilterY > 0)
                     {
-                        int wk = FilterY - 1;
-                        FilterY = wk;
+                        FilterY--;
                     }
                 }
             }

@@ -172,8 +172,8 @@ namespace ContentsManagementApp.ViewModel
             else if (projectInfo.Result == OutputResult.Failed)
             {
                 //エラーメッセージボックスを表示
-                string message = App.LoadString("OUTPUT_PROJECT_DIALOG_OUTPUT_ERROR_MESSAGE_CAPTION");
-                App.ShowMessageBox(projectInfo.ErrorDescription, message, MessageBoxButton.OK, MessageBoxImage.Error);
+                string caption = App.LoadString("OUTPUT_PROJECT_DIALOG_OUTPUT_ERROR_MESSAGE_CAPTION");
+                App.ShowMessageBox(projectInfo.ErrorDescription, caption, MessageBoxButton.OK, MessageBoxImage.Error);
             }
             else
             {
