@@ -164,7 +164,7 @@ namespace ContentsManagementApp.Model
                 }
                 if (media.MediaType == MediaInfo.Category.Picture)
                 {
-                    TotalTime += Interval;                                              //スライドショーのインターバル[tag.Sousa.169]
+                    TotalTime += Interval;                                              //スライドショーのインターバル
                 }
                 else
                 {

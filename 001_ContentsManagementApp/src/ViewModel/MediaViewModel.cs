@@ -67,9 +67,7 @@ namespace ContentsManagementApp.ViewModel
         public string ContentPath { get; private set; }
         public bool NeedConvert { get; private set; }
 
-		/*--Common UI-UX 5.0 リビジョン124対応--*/
         static BitmapImage FolderImage; // フォルダのアイコン画像
-		/*----------------------------------------*/
 
 		/// <summary>
 		/// 初期化
@@ -98,9 +96,7 @@ namespace ContentsManagementApp.ViewModel
             this.ViewWidth = ThumbnailCreator.THUMBNAIL_VIEW_WIDTH;
 			this.ViewHeight = ThumbnailCreator.THUMBNAIL_VIEW_HEIGHT;
 
-			// リビジョン120対応_フォルダコンテンツ追加機能_start
 			this.NeedConvert = false;
-			// リビジョン120対応_フォルダコンテンツ追加機能_end
 
 		}
 
