@@ -45,7 +45,7 @@ namespace ContentsManagementApp.Tests
         }
 
         [Fact]
-        public void L1_ConvertsToMJpegAviWithinTheMaximumSize()
+        public void ConvertsToMJpegAviWithinTheMaximumSize()
         {
             string dst = dir.Combine("out.avitmp");
             var converter = new MJpegConverterCL();
@@ -67,7 +67,7 @@ namespace ContentsManagementApp.Tests
         }
 
         [Fact]
-        public async Task L2_StopEndsARunningConversionWithS_OK()
+        public async Task StopEndsARunningConversionWithS_OK()
         {
             string src = MakeMovie("1280x720", 100);
             string dst = dir.Combine("out.avitmp");
@@ -91,7 +91,7 @@ namespace ContentsManagementApp.Tests
         }
 
         [Fact]
-        public void L4_ConvertsToMP4AndReadsH264Back()
+        public void ConvertsToMP4AndReadsH264Back()
         {
             string dst = dir.Combine("out.mp4tmp");
             var converter = new MP4ConverterCL();
