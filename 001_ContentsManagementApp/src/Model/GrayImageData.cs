@@ -49,8 +49,8 @@ namespace ContentsManagementApp.Model
             // ひとまずランダムノイズを無視して固定パーセント点を取得
             int min = 0, max = 255;
             int sum = 0;
-            // If clip is 0 (fewer than 200 pixels), the first non-empty... actually the first bin
-            // satisfies sum>=0, so min=0 and max=255 and no change is made.
+            // If clip is 0 (fewer than 200 pixels), the first bin already satisfies sum>=0, so
+            // min=0 and max=255 and no change is made.
             for (int i = 0; i <= 255; i++)
             {
                 sum += hist[i];
