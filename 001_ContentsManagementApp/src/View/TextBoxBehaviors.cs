@@ -249,10 +249,10 @@ namespace ContentsManagementApp.View
             var minNumeric = GetMinNumeric(_textBox);
 
             // 入力したデータが最小値を下回っているかチェックする。
-            if (minNumeric.HasValue && minNumeric.Value > value)
+            if (minNumeric.HasValue && minNumeric.Value > value && minNumeric.Value.ToString().Length <= textToVerify.Length)
             {
-                // Each keystroke is checked on the whole new text, so with MinNumeric 10 the first
-                // digit "1" is refused because 1 is below 10.
+                // A text shorter than the minimum is still being typed, so with MinNumeric 10 the
+                // first digit "1" passes and "05" is refused.
                 return false;
             }
 
