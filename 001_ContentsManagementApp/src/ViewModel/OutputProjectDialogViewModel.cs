@@ -228,14 +228,10 @@ namespace ContentsManagementApp.ViewModel
                 ViewModel.Init();
                 if (this._dlgOutputProjectToNetwork.ShowDialog(ViewModel))
                 {
-                    // The projector list is copied and the dialog closed only when no progress
-                    // dialog service was supplied. With a progress dialog, this dialog stays open
-                    // after the upload.
-                    if (_dlgOutputProgress == null)
-                    {
-                        this.UploadProjector_List.AddRange(ViewModel.UploadProjector_List);
-                        this.CloseDialog(true);
-                    }
+                    // With a progress dialog, true means the upload succeeded; without one, the
+                    // caller uploads to the copied projector list.
+                    this.UploadProjector_List.AddRange(ViewModel.UploadProjector_List);
+                    this.CloseDialog(true);
                 }
             }
         }
